@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ragnaroll.Assets;
+using Ragnaroll.Core;
 using UnityEngine;
 
 namespace Ragnaroll.Content

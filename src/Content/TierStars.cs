@@ -1,5 +1,6 @@
 using System;
 using Ragnaroll.Cultivation;
+using UnityEngine;
 
 namespace Ragnaroll.Content
 {
