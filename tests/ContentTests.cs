@@ -57,5 +57,13 @@ namespace Ragnaroll.Tests
             Assert.Equal("visual", db.GetItemPrefab(Pipe.ItemName).transform.Find("visual").name);
             Assert.Equal("RagnarollPipeIcon", db.GetItemPrefab(Pipe.ItemName).GetComponent<ItemDrop>().m_itemData.GetIcon().name);
         }
+
+        [Fact]
+        public void EyelidOverlayStandsBesideTheBackCanvas()
+        {
+            Transform overlay = GUIManager.CustomGUIBack.transform.parent.Find("RagnarollStonedOverlay");
+            Assert.NotNull(overlay.GetComponent<Canvas>());
+            Assert.Equal(50, overlay.GetComponent<Canvas>().sortingOrder);
+        }
     }
 }
