@@ -178,6 +178,12 @@ namespace StandIn
             Torch();
             Candle();
             Haldor();
+            Item("Amber", "$item_amber", ItemDrop.ItemData.ItemType.Material, 20, 5, 0.1f, new Color32(230, 150, 30, 255));
+            GameObject eikthyr = Prefab("Eikthyr");
+            eikthyr.AddComponent<ZNetView>();
+            Character boss = eikthyr.AddComponent<Character>();
+            boss.m_defeatSetGlobalKey = "defeated_eikthyr";
+            Register(eikthyr);
             Workbench();
 
             GameObject fermenter = Prefab("fermenter", LayerPiece);
