@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using BepInEx.Bootstrap;
 using Ragnaroll.Content;
@@ -93,10 +92,7 @@ namespace Ragnaroll.Tests
             string path = Path.Combine(GameFixture.ConfigDirectory, RagnarollPlugin.PluginGuid + ".cfg");
             File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), @"Language = \w+", "Language = " + language));
             Chainloader.Unload();
-            Chainloader.LoadPlugins(typeof(RagnarollPlugin).Assembly.Location);
-            // Content exists from the first load, so the listener its creation adds is put back by hand.
-            MethodInfo onGrowTimeChanged = typeof(RagnarollPlugin).GetMethod("OnGrowTimeChanged", BindingFlags.Static | BindingFlags.NonPublic);
-            ModConfig.GrowTimeMultiplier.SettingChanged += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), onGrowTimeChanged);
+            LoadPluginAgain();
         }
 
         private static string SeedName()

@@ -74,6 +74,17 @@ namespace Ragnaroll.Tests
             return string.Join("\n", buffer.Skip(before));
         }
 
+        /// <summary>
+        /// Starts the plug-in again, as the game's next start does. Content exists from the first
+        /// load, so the grow time listener that its creation adds is put back by hand.
+        /// </summary>
+        protected static void LoadPluginAgain()
+        {
+            BepInEx.Bootstrap.Chainloader.LoadPlugins(typeof(RagnarollPlugin).Assembly.Location);
+            System.Reflection.MethodInfo onGrowTimeChanged = typeof(RagnarollPlugin).GetMethod("OnGrowTimeChanged", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            ModConfig.GrowTimeMultiplier.SettingChanged += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), onGrowTimeChanged);
+        }
+
         protected static void Frames(int count, float dt = StandIn.Host.FrameSeconds) => StandIn.Host.RunFrames(count, dt);
 
         protected static string LastMessage(MessageHud.MessageType type)

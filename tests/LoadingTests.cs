@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using Ragnaroll.Content;
@@ -51,11 +50,7 @@ namespace Ragnaroll.Tests
             Assert.Empty(StandInEngine.Exceptions);
             Assert.DoesNotContain(Targets, target => Patched(target.Item1, target.Item2));
 
-            Chainloader.LoadPlugins(typeof(RagnarollPlugin).Assembly.Location);
-            // Content exists from the first load, so the grow time listener that content creation
-            // adds is put back by hand.
-            MethodInfo onGrowTimeChanged = typeof(RagnarollPlugin).GetMethod("OnGrowTimeChanged", BindingFlags.Static | BindingFlags.NonPublic);
-            ModConfig.GrowTimeMultiplier.SettingChanged += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), onGrowTimeChanged);
+            LoadPluginAgain();
             Assert.Contains("Ragnaroll 1.4.0 chargé.", Log.Texts);
             Assert.DoesNotContain(Log.Texts, text => text.Contains("a changé"));
             Assert.All(Targets, target => Assert.True(Patched(target.Item1, target.Item2)));
