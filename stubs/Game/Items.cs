@@ -241,11 +241,14 @@ public partial class Inventory
 
     public bool HaveItem(string name) => CountItems(name) > 0;
 
-    /// <summary>Room for the stack: in stacks of the same kind that are not full, then in empty slots.</summary>
+    /// <summary>
+    /// Room for the stack, as the game counts it: what stacks of the same name and world level lack
+    /// (whatever their quality, though adding stacks by quality too), then empty slots.
+    /// </summary>
     public bool CanAddItem(ItemDrop.ItemData item, int stack = -1)
     {
         if (stack <= 0) stack = item.m_stack;
-        return FreeStackSpace(item.m_shared.m_name, item.m_quality, item.m_worldLevel) + GetEmptySlots() * item.m_shared.m_maxStackSize >= stack;
+        return FreeStackSpace(item.m_shared.m_name, item.m_worldLevel) + GetEmptySlots() * item.m_shared.m_maxStackSize >= stack;
     }
 
     public bool CanAddItem(GameObject prefab, int stack = -1)
@@ -254,12 +257,12 @@ public partial class Inventory
         return drop != null && CanAddItem(drop.m_itemData, stack);
     }
 
-    private int FreeStackSpace(string name, int quality, int worldLevel)
+    private int FreeStackSpace(string name, int worldLevel)
     {
         int space = 0;
         foreach (ItemDrop.ItemData item in m_inventory)
         {
-            if (SameKind(item, name, quality, worldLevel)) space += Math.Max(0, item.m_shared.m_maxStackSize - item.m_stack);
+            if (item.m_shared.m_name == name && item.m_worldLevel == worldLevel) space += Math.Max(0, item.m_shared.m_maxStackSize - item.m_stack);
         }
         return space;
     }
