@@ -162,6 +162,7 @@ public partial class InventoryGui : MonoBehaviour
     {
         instance = this;
         if (m_playerGrid != null) m_playerGrid.m_onSelected = OnSelectedItem;
+        if (m_playerGrid != null) m_playerGrid.m_onRightClick = OnRightClickItem;
     }
 
     private void OnDestroy()

@@ -147,8 +147,8 @@ namespace StandIn
             return panel;
         }
 
-        /// <summary>A new local player at the origin, with an empty 8x4 inventory, as after logging in.</summary>
-        public static Player SpawnPlayer()
+        /// <summary>A new local player at the origin, with an empty 8x4 inventory, as after logging in; its profile's saved custom data, if given, is loaded before it spawns.</summary>
+        public static Player SpawnPlayer(Dictionary<string, string> savedCustomData = null)
         {
             if (Player.m_localPlayer != null)
             {
@@ -157,6 +157,7 @@ namespace StandIn
             GameObject prefab = ZNetScene.instance.GetPrefab("Player");
             GameObject go = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
             Player player = go.GetComponent<Player>();
+            if (savedCustomData != null) player.m_customData = new Dictionary<string, string>(savedCustomData);
             player.OnSpawned(true);
             return player;
         }

@@ -203,6 +203,10 @@ namespace StandIn
             player.AddComponent<Player>().m_consumeItemEffects = Effects(Sfx("sfx_eat"), Vfx("vfx_eat"));
             Register(player);
 
+            GameObject bed = Prefab("bed", LayerPiece);
+            bed.AddComponent<Bed>();
+            Register(bed);
+
             PrefabManager.Cache.Add(Icon("item_background", new Color32(40, 35, 30, 200)));
         }
 
@@ -274,6 +278,7 @@ namespace StandIn
             go.AddComponent<Piece>().m_placeEffect = Effects(Sfx("sfx_build_hammer_wood"), Vfx("vfx_Place_wood_pole"));
 
             GameObject fuel = Prefab("vfx_FireAddFuel");
+            fuel.AddComponent<ZNetView>();
             fuel.AddComponent<TimedDestruction>().m_timeout = 4f;
             GameObject smoke = Child(fuel, "smoke", typeof(ParticleSystem));
             smoke.transform.localPosition = new Vector3(0f, 0.8f, 0f);
