@@ -35,7 +35,7 @@ public partial class Player
         }
     }
 
-    private void UseHotbarItem(int index)
+    public void UseHotbarItem(int index)
     {
         ItemDrop.ItemData item = m_inventory.GetItemAt(index - 1, 0);
         if (item != null) UseItem(null, item, false);
