@@ -66,7 +66,9 @@ namespace Ragnaroll.Tests
         {
             string path = Path.Combine(GameFixture.ConfigDirectory, "edited.cfg");
             File.WriteAllText(path, "[02 - Trade]\nBase seed pack price = 250\n\n[03 - Farming]\nPollination radius = 40\n");
-            var saved = (ModConfig.SeedBasePrice, ModConfig.PollinationRadius);
+            // Every entry is put back after, so the plug-in's listeners stay on the entries in use.
+            FieldInfo[] entries = typeof(ModConfig).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
+            object[] saved = entries.Select(entry => entry.GetValue(null)).ToArray();
             try
             {
                 ModConfig.Bind(new BepInEx.Configuration.ConfigFile(path, true));
@@ -77,7 +79,7 @@ namespace Ragnaroll.Tests
             }
             finally
             {
-                (ModConfig.SeedBasePrice, ModConfig.PollinationRadius) = saved;
+                for (int i = 0; i < entries.Length; i++) entries[i].SetValue(null, saved[i]);
             }
         }
     }
