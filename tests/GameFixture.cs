@@ -55,6 +55,7 @@ namespace Ragnaroll.Tests
             EnvMan.instance.SetForceEnvironment("Clear");
             if (Terminal.IsCheatsEnabled()) global::Console.instance.TryRunCommand("devcommands");
             Player = StandIn.Host.SpawnPlayer();
+            InventoryGui.instance.Hide();
             MessageHud.instance.m_shown.Clear();
             global::Console.instance.GetBuffer().Clear();
             StandInEngine.Exceptions.Clear();

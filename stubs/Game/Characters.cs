@@ -248,6 +248,7 @@ public partial class Player : Humanoid
     private void OnInventoryChanged()
     {
         foreach (ItemDrop.ItemData item in m_inventory.GetAllItems()) AddKnownItem(item);
+        UpdateKnownRecipesList();
     }
 
     public override GameObject GetHoverObject() => m_hovering;
