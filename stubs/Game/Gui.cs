@@ -203,6 +203,8 @@ public partial class InventoryGui : MonoBehaviour
         if (player == null) return;
         if (m_dragItem == null)
         {
+            // Shift+click moves a stack to the open container; the stand-in opens none.
+            if (mod == InventoryGrid.Modifier.Move) return;
             if (item != null) SetupDragItem(item, grid.GetInventory(), item.m_stack);
             return;
         }

@@ -65,6 +65,7 @@ namespace StandIn
             World.SetActive(true);
 
             Gui<Hud>("Hud");
+            Gui<HotkeyBar>("HotKeyBar").GetComponent<HotkeyBar>().m_elementPrefab = Vanilla.GridElement();
             InventoryScreen();
             GameObject enemyHud = Gui<EnemyHud>("EnemyHud", false);
             enemyHud.GetComponent<EnemyHud>().m_baseHud = Vanilla.BaseHud(enemyHud.transform);
