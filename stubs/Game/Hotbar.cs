@@ -58,13 +58,3 @@ public partial class HotkeyBar : MonoBehaviour
         }
     }
 }
-
-public partial class Player
-{
-    /// <summary>The number key of a hotbar slot, from 1: its item is used outside the inventory.</summary>
-    public void UseHotbarItem(int index)
-    {
-        ItemDrop.ItemData item = m_inventory.GetItemAt(index - 1, 0);
-        if (item != null) UseItem(null, item, false);
-    }
-}
