@@ -3,7 +3,6 @@
 // an entry holding the file's value when the file has the key (clamped by the acceptable values),
 // otherwise the default, and rewrites the file with every bound entry. Keys found in the file but not
 // (yet) bound are kept and written back unchanged.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,38 +13,23 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile
     {
-        /// <summary>Where the configuration system reports values it cannot read.</summary>
         internal static readonly ManualLogSource ConfigLog = new ManualLogSource("BepInEx");
 
-        private readonly object _sync = new object();
+        private readonly BepInPlugin _owner;
 
         // Bound entries, in order of first bind.
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
-        private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _entriesByDefinition =
-            new Dictionary<ConfigDefinition, ConfigEntryBase>();
 
         // Values read from the file whose key is not bound, in file order.
-        private readonly List<ConfigDefinition> _orphanOrder = new List<ConfigDefinition>();
-        private readonly Dictionary<ConfigDefinition, string> _orphans = new Dictionary<ConfigDefinition, string>();
+        private readonly List<(ConfigDefinition Definition, string Value)> _unbound = new List<(ConfigDefinition, string)>();
 
-        // While above zero, changed values do not save the file (reading the file, binding).
-        private int _suspendSave;
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
+        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata = null)
         {
-        }
-
-        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
-        {
-            if (string.IsNullOrEmpty(configPath))
-            {
-                throw new ArgumentException("A config file needs a path.", nameof(configPath));
-            }
             ConfigFilePath = Path.GetFullPath(configPath);
-            OwnerMetadata = ownerMetadata;
+            _owner = ownerMetadata;
             if (File.Exists(ConfigFilePath))
             {
-                Reload();
+                Read();
             }
             else if (saveOnInit)
             {
@@ -55,221 +39,88 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
-        /// <summary>The plug-in that owns the file (named in its header), or null.</summary>
-        public BepInPlugin OwnerMetadata { get; }
-
-        /// <summary>When true (the default), binding an entry or changing a value rewrites the file.</summary>
-        public bool SaveOnConfigSet { get; set; } = true;
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            return Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
+            return Bind(section, key, defaultValue, new ConfigDescription(description));
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
+        /// <summary>The entry already bound to this section and key, else a new one holding the file's value or the default.</summary>
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            return Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
+            var definition = new ConfigDefinition(section, key);
+            ConfigEntryBase bound = _entries.Find(entry => entry.Definition == definition);
+            if (bound != null) return (ConfigEntry<T>)bound;
+
+            var created = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
+            _entries.Add(created);
+            int read = _unbound.FindIndex(value => value.Definition == definition);
+            if (read >= 0)
+            {
+                string text = _unbound[read].Value;
+                _unbound.RemoveAt(read);
+                created.SetSerializedValue(text);
+            }
+            Save();
+            return created;
         }
 
-        /// <summary>
-        /// The entry for this section and key: the one already bound if any (it must have the same type),
-        /// else a new one whose value is the file's (clamped) when the file has the key, else the default.
-        /// </summary>
-        public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
-        {
-            if (configDefinition == null)
-            {
-                throw new ArgumentNullException(nameof(configDefinition));
-            }
-            lock (_sync)
-            {
-                ConfigEntryBase existing;
-                if (_entriesByDefinition.TryGetValue(configDefinition, out existing))
-                {
-                    ConfigEntry<T> typed = existing as ConfigEntry<T>;
-                    if (typed == null)
-                    {
-                        throw new ArgumentException("Setting " + configDefinition + " is already bound as "
-                            + existing.SettingType.Name + ", not " + typeof(T).Name + ".");
-                    }
-                    return typed;
-                }
-
-                ConfigEntry<T> entry = new ConfigEntry<T>(this, configDefinition, defaultValue, configDescription);
-                _entries.Add(entry);
-                _entriesByDefinition.Add(configDefinition, entry);
-
-                string fileValue;
-                if (_orphans.TryGetValue(configDefinition, out fileValue))
-                {
-                    _orphans.Remove(configDefinition);
-                    _orphanOrder.Remove(configDefinition);
-                    _suspendSave++;
-                    try
-                    {
-                        entry.SetSerializedValue(fileValue);
-                    }
-                    finally
-                    {
-                        _suspendSave--;
-                    }
-                }
-
-                if (SaveOnConfigSet)
-                {
-                    Save();
-                }
-                return entry;
-            }
-        }
-
-        /// <summary>Writes every bound entry, then the unbound keys read from the file.</summary>
+        /// <summary>Writes every bound entry, then the unbound keys read from the file, section by section.</summary>
         public void Save()
         {
-            lock (_sync)
+            var text = new StringBuilder();
+            if (_owner != null)
             {
-                List<string> sections = new List<string>();
-                foreach (ConfigEntryBase entry in _entries)
+                text.AppendLine("## Settings file was created by plugin " + _owner.Name + " v" + _owner.Version);
+                text.AppendLine("## Plugin GUID: " + _owner.GUID);
+                text.AppendLine();
+            }
+            foreach (string section in _entries.Select(entry => entry.Definition.Section).Concat(_unbound.Select(value => value.Definition.Section)).Distinct())
+            {
+                text.AppendLine("[" + section + "]");
+                text.AppendLine();
+                foreach (ConfigEntryBase entry in _entries.Where(entry => entry.Definition.Section == section))
                 {
-                    if (!sections.Contains(entry.Definition.Section))
-                    {
-                        sections.Add(entry.Definition.Section);
-                    }
-                }
-                foreach (ConfigDefinition orphan in _orphanOrder)
-                {
-                    if (!sections.Contains(orphan.Section))
-                    {
-                        sections.Add(orphan.Section);
-                    }
-                }
-
-                StringBuilder text = new StringBuilder();
-                if (OwnerMetadata != null)
-                {
-                    text.AppendLine("## Settings file was created by plugin " + OwnerMetadata.Name
-                        + (OwnerMetadata.Version != null ? " v" + OwnerMetadata.Version : string.Empty));
-                    text.AppendLine("## Plugin GUID: " + OwnerMetadata.GUID);
+                    foreach (string line in entry.DescriptionLines()) text.AppendLine(line);
+                    text.AppendLine(entry.Definition.Key + " = " + entry.GetSerializedValue());
                     text.AppendLine();
                 }
-                foreach (string section in sections)
+                foreach (var value in _unbound.Where(value => value.Definition.Section == section))
                 {
-                    text.AppendLine("[" + section + "]");
+                    text.AppendLine(value.Definition.Key + " = " + value.Value);
                     text.AppendLine();
-                    foreach (ConfigEntryBase entry in _entries.Where(e => e.Definition.Section == section))
-                    {
-                        foreach (string line in entry.DescriptionLines())
-                        {
-                            text.AppendLine(line);
-                        }
-                        text.AppendLine(entry.Definition.Key + " = " + entry.GetSerializedValue());
-                        text.AppendLine();
-                    }
-                    foreach (ConfigDefinition orphan in _orphanOrder.Where(d => d.Section == section))
-                    {
-                        text.AppendLine(orphan.Key + " = " + _orphans[orphan]);
-                        text.AppendLine();
-                    }
-                }
-
-                string directory = Path.GetDirectoryName(ConfigFilePath);
-                if (!string.IsNullOrEmpty(directory))
-                {
-                    Directory.CreateDirectory(directory);
-                }
-                File.WriteAllText(ConfigFilePath, text.ToString(), new UTF8Encoding(false));
-            }
-        }
-
-        /// <summary>
-        /// Reads the file again: bound entries take the file's values (raising SettingChanged when they
-        /// change; the file is not rewritten), other keys are kept for later binds. Keys missing from the
-        /// file leave their entries as they are.
-        /// </summary>
-        public void Reload()
-        {
-            lock (_sync)
-            {
-                _orphans.Clear();
-                _orphanOrder.Clear();
-                _suspendSave++;
-                try
-                {
-                    foreach (KeyValuePair<ConfigDefinition, string> pair in ReadFile(ConfigFilePath))
-                    {
-                        ConfigEntryBase entry;
-                        if (_entriesByDefinition.TryGetValue(pair.Key, out entry))
-                        {
-                            entry.SetSerializedValue(pair.Value);
-                        }
-                        else
-                        {
-                            if (!_orphans.ContainsKey(pair.Key))
-                            {
-                                _orphanOrder.Add(pair.Key);
-                            }
-                            _orphans[pair.Key] = pair.Value;
-                        }
-                    }
-                }
-                finally
-                {
-                    _suspendSave--;
                 }
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
+            File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
-        /// <summary>Called by an entry whose value changed.</summary>
-        internal void OnEntryValueChanged(ConfigEntryBase entry)
+        // Keeps the file's key = value lines for the binds to come; comments and blank lines are skipped.
+        private void Read()
         {
-            lock (_sync)
-            {
-                if (SaveOnConfigSet && _suspendSave == 0)
-                {
-                    Save();
-                }
-            }
-        }
-
-        /// <summary>The key = value lines of a file, in order, with their sections; comments and blank lines skipped.</summary>
-        private static List<KeyValuePair<ConfigDefinition, string>> ReadFile(string path)
-        {
-            List<KeyValuePair<ConfigDefinition, string>> values = new List<KeyValuePair<ConfigDefinition, string>>();
             string section = null;
-            foreach (string rawLine in File.ReadAllLines(path))
+            foreach (string raw in File.ReadAllLines(ConfigFilePath))
             {
-                string line = rawLine.Trim();
-                if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal))
+                string line = raw.Trim();
+                int equals = line.IndexOf('=');
+                if (line.Length == 0 || line.StartsWith('#'))
                 {
                     continue;
                 }
-                if (line.StartsWith("[", StringComparison.Ordinal) && line.EndsWith("]", StringComparison.Ordinal))
+                if (line.StartsWith('[') && line.EndsWith(']'))
                 {
                     section = line.Substring(1, line.Length - 2).Trim();
-                    continue;
                 }
-                int equals = line.IndexOf('=');
-                if (equals < 0 || section == null)
+                else if (equals < 0 || section == null)
                 {
-                    ConfigLog.LogWarning("Ignoring line \"" + line + "\" of " + path
-                        + (equals < 0 ? ": it is not of the form key = value." : ": it comes before any [section]."));
-                    continue;
+                    ConfigLog.LogWarning("Ignoring line \"" + line + "\" of " + ConfigFilePath + ".");
                 }
-                string key = line.Substring(0, equals).Trim();
-                string value = line.Substring(equals + 1).Trim();
-                ConfigDefinition definition;
-                try
+                else
                 {
-                    definition = new ConfigDefinition(section, key);
+                    var definition = new ConfigDefinition(section, line.Substring(0, equals).Trim());
+                    _unbound.RemoveAll(value => value.Definition == definition);
+                    _unbound.Add((definition, line.Substring(equals + 1).Trim()));
                 }
-                catch (ArgumentException e)
-                {
-                    ConfigLog.LogWarning("Ignoring line \"" + line + "\" of " + path + ": " + e.Message);
-                    continue;
-                }
-                values.Add(new KeyValuePair<ConfigDefinition, string>(definition, value));
             }
-            return values;
         }
     }
 }
