@@ -18,12 +18,11 @@ namespace StandIn
 
         public static GameObject GuiRoot { get; private set; }
         public static GameObject World { get; private set; }
-        public static List<BepInEx.BaseUnityPlugin> Plugins { get; private set; }
 
         /// <summary>Starts the game with the plug-in at pluginPath loaded, up to the spawned local player.</summary>
         public static void Start(string pluginPath)
         {
-            Plugins = Chainloader.LoadPlugins(pluginPath);
+            Chainloader.LoadPlugins(pluginPath);
             StartGame();
         }
 

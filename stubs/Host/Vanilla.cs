@@ -39,22 +39,9 @@ namespace StandIn
 
         // ------------------------------------------------------------------ pixels
 
-        internal static Texture2D Texture(string name, int size, Color32 color)
-        {
-            var texture = new Texture2D(size, size, TextureFormat.RGBA32, false) { name = name };
-            var pixels = new Color32[size * size];
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = color;
-            texture.SetPixels32(pixels);
-            texture.Apply();
-            return texture;
-        }
+        internal static Texture2D Texture(string name, int size, Color32 color) => AssetBundle.Plain(name, size, color);
 
-        internal static Sprite Icon(string name, Color32 color)
-        {
-            Sprite sprite = Sprite.Create(Texture(name, 64, color), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f), 100f);
-            sprite.name = name;
-            return sprite;
-        }
+        internal static Sprite Icon(string name, Color32 color) => AssetBundle.PlainSprite(name, color);
 
         internal static Material MaterialOf(string name, Color color)
         {

@@ -53,8 +53,8 @@ namespace UnityEngine
         {
             if (!Contains(name)) return null;
             if (m_loaded.TryGetValue((name, type), out Object asset)) return asset;
-            if (type == typeof(Sprite)) asset = MakeSprite(name);
-            else if (type == typeof(Texture2D) || type == typeof(Texture)) asset = MakeTexture(name);
+            if (type == typeof(Sprite)) asset = PlainSprite(name, Blank);
+            else if (type == typeof(Texture2D) || type == typeof(Texture)) asset = Plain(name, ImageSize, Blank);
             else if (type == typeof(GameObject)) asset = MakePrefab(name);
             else return null;
             m_loaded[(name, type)] = asset;
@@ -69,19 +69,20 @@ namespace UnityEngine
             m_loaded.Clear();
         }
 
-        private static Texture2D MakeTexture(string name)
+        /// <summary>A readable image of one colour; the host's own placeholder art is made the same way.</summary>
+        internal static Texture2D Plain(string name, int size, Color32 color)
         {
-            var texture = new Texture2D(ImageSize, ImageSize, TextureFormat.RGBA32, false) { name = name };
-            var pixels = new Color32[ImageSize * ImageSize];
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = Blank;
+            var texture = new Texture2D(size, size, TextureFormat.RGBA32, false) { name = name };
+            var pixels = new Color32[size * size];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = color;
             texture.SetPixels32(pixels);
             texture.Apply();
             return texture;
         }
 
-        private static Sprite MakeSprite(string name)
+        internal static Sprite PlainSprite(string name, Color32 color)
         {
-            Sprite sprite = Sprite.Create(MakeTexture(name), new Rect(0f, 0f, ImageSize, ImageSize), new Vector2(0.5f, 0.5f), 100f);
+            Sprite sprite = Sprite.Create(Plain(name, ImageSize, color), new Rect(0f, 0f, ImageSize, ImageSize), new Vector2(0.5f, 0.5f), 100f);
             sprite.name = name;
             return sprite;
         }
@@ -97,7 +98,7 @@ namespace UnityEngine
             prefab.transform.SetParent(m_container.transform, false);
             var mesh = new Mesh { name = name, bounds = new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one) };
             prefab.AddComponent<MeshFilter>().sharedMesh = mesh;
-            var material = new Material(Shader.Find("Standard")) { name = name, mainTexture = MakeTexture("tex_" + name) };
+            var material = new Material(Shader.Find("Standard")) { name = name, mainTexture = Plain("tex_" + name, ImageSize, Blank) };
             prefab.AddComponent<MeshRenderer>().sharedMaterial = material;
             return prefab;
         }
