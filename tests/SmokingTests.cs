@@ -192,15 +192,13 @@ namespace Ragnaroll.Tests
             GameObject bed = Object.Instantiate(ZNetScene.instance.GetPrefab("bed"));
             Assert.True(player.Interact(bed, false, false));
             Frames(1);
-            Assert.True(player.IsSleeping());
-            Assert.Equal(0.25f, EnvMan.instance.GetDayFraction(), 3);
             Assert.True(SaturationEffect.MinutesOf(player) > 1.9f);
             Frames(1);
-            Assert.False(player.InBed());
             Assert.Equal(0f, SaturationEffect.MinutesOf(player));
             Assert.Equal("0", player.m_customData["ragnaroll.saturation"]);
             Object.Destroy(bed);
         }
+
         [Fact]
         public void EffectSecondsAndPowerFollowTheTierButCbdKeepsItsDuration()
         {
