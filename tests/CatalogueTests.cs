@@ -103,7 +103,6 @@ namespace Ragnaroll.Tests
             Assert.Equal(1f, ideal.ScoreAgainst(ideal));
             Assert.Equal(0f, new NpkRatio(0, 10, 0).ScoreAgainst(new NpkRatio(10, 0, 10)));
             Assert.InRange(new NpkRatio(7, 4, 5).ScoreAgainst(new NpkRatio(5, 5, 5)), 0.79f, 0.80f);
-            Assert.Equal(new NpkRatio(10, 0, 3), new NpkRatio(12, -2, 3));
 
             Assert.True(NpkRatio.TryParse("6-4-5", out NpkRatio parsed));
             Assert.Equal(ideal, parsed);

@@ -1,6 +1,7 @@
 using System.Linq;
 using Jotunn.Managers;
 using Ragnaroll.Content;
+using Ragnaroll.Cultivation;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +41,9 @@ namespace Ragnaroll.Tests
 
             Assert.Equal("$ragnaroll_seeds_midgardskunk", db.GetItemPrefab("RagnarollSeeds_MidgardSkunk").GetComponent<ItemDrop>().m_itemData.m_shared.m_name);
             Assert.Equal("$item_carrotseeds", db.GetItemPrefab("CarrotSeeds").GetComponent<ItemDrop>().m_itemData.m_shared.m_name);
+            Assert.Equal(0f, Player.GetSkillLevel(Tolerance.Type));
+            Assert.Contains(Player.GetSkills().GetSkillList(), skill => skill.m_info.m_skill == Tolerance.Type && skill.m_info.m_description == "$ragnaroll_skill_tolerance_desc");
+            Assert.Equal("item_bud", db.GetItemPrefab("RagnarollBud_MidgardSkunk").GetComponentInChildren<MeshFilter>(true).sharedMesh.name);
             Assert.NotNull(ObjectDB.instance.GetStatusEffect("SE_Ragnaroll_Saturation".GetStableHashCode()));
             Assert.NotNull(PrefabManager.Instance.GetPrefab("RagnarollSmokePuff"));
             Assert.NotNull(PrefabManager.Instance.GetPrefab("RagnarollSmokeTrail"));
@@ -54,7 +58,7 @@ namespace Ragnaroll.Tests
             Recipe pipe = db.m_recipes.Single(recipe => recipe.m_item.name == Pipe.ItemName);
             Assert.Equal(2, pipe.m_minStationLevel);
             Assert.Equal(new[] { "FineWood:5", "Bronze:1" }, pipe.m_resources.Select(r => r.m_resItem.name + ":" + r.m_amount));
-            Assert.Equal("visual", db.GetItemPrefab(Pipe.ItemName).transform.Find("visual").name);
+            Assert.Equal("Haldor_pipe", db.GetItemPrefab(Pipe.ItemName).transform.Find("visual").GetComponent<MeshFilter>().sharedMesh.name);
             Assert.Equal("RagnarollPipeIcon", db.GetItemPrefab(Pipe.ItemName).GetComponent<ItemDrop>().m_itemData.GetIcon().name);
         }
 

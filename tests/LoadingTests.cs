@@ -20,6 +20,9 @@ namespace Ragnaroll.Tests
             (typeof(SEMan), "AddStatusEffect"), (typeof(Player), "ConsumeItem"), (typeof(StoreGui), "SellItem"),
             (typeof(ItemDrop.ItemData), "GetTooltip"), (typeof(ItemDrop.ItemData), "GetIcon"), (typeof(EnemyHud), "Awake"),
             (typeof(InventoryGrid), "UpdateGui"), (typeof(Inventory), "CanAddItem"), (typeof(Trader), "GetAvailableItems"),
+            (typeof(Piece), "SetCreator"), (typeof(Plant), "GetHoverText"), (typeof(Pickable), "GetHoverText"), (typeof(Plant), "Grow"),
+            (typeof(Pickable), "Awake"), (typeof(Pickable), "Drop"), (typeof(InventoryGui), "OnSelectedItem"), (typeof(InventoryGui), "Update"),
+            (typeof(Player), "HaveRequirements"), (typeof(HotkeyBar), "UpdateIcons"), (typeof(Player), "OnSpawned"), (typeof(Player), "SetSleeping"),
         };
 
         public LoadingTests(GameFixture fixture) : base(fixture)

@@ -32,10 +32,10 @@ namespace Ragnaroll.Tests
         private ItemDrop.ItemData At(int x, int y) => Player.GetInventory().GetItemAt(x, y);
 
         /// <summary>A pipe at (0, 0) loaded by dropping a stack of buds from (1, 0) on it.</summary>
-        private ItemDrop.ItemData LoadedPipe(int buds, string bud = Bud, bool cheated = false)
+        private ItemDrop.ItemData LoadedPipe(int buds, string bud = Bud, bool cheated = false, int quality = 2)
         {
             ItemDrop.ItemData pipe = Add(Pipe.ItemName, 1, 0, 0);
-            Add(bud, buds, 1, 0, 2, cheated);
+            Add(bud, buds, 1, 0, quality, cheated);
             Click(1, 0);
             Click(0, 0);
             return pipe;
@@ -73,7 +73,7 @@ namespace Ragnaroll.Tests
         [Fact]
         public void ShiftClickEmptiesThePipeUnlessTheInventoryIsFull()
         {
-            ItemDrop.ItemData pipe = LoadedPipe(3);
+            ItemDrop.ItemData pipe = LoadedPipe(3, quality: 3);
             for (int slot = 1; slot < 32; slot++) Add("Wood", 1, slot % 8, slot / 8);
             Click(0, 0, InventoryGrid.Modifier.Move);
             Assert.Equal("Inventory full", LastMessage(MessageHud.MessageType.Center));
@@ -82,7 +82,7 @@ namespace Ragnaroll.Tests
             Player.GetInventory().RemoveItem(At(5, 2));
             Click(0, 0, InventoryGrid.Modifier.Move);
             Assert.Equal("3 buds taken out of the pipe", LastMessage(MessageHud.MessageType.TopLeft));
-            Assert.Equal((Bud, 3, 2), (At(5, 2).m_dropPrefab.name, At(5, 2).m_stack, At(5, 2).m_quality));
+            Assert.Equal((Bud, 3, 3), (At(5, 2).m_dropPrefab.name, At(5, 2).m_stack, At(5, 2).m_quality));
             Assert.Equal(0, Pipe.LoadedCount(pipe));
             Assert.Null(InventoryGui.instance.DragItem);
         }

@@ -121,8 +121,6 @@ public partial class ItemDrop : MonoBehaviour
             return copy;
         }
 
-        public bool IsEquipable() => false;
-
         public float GetWeight() => m_shared.m_weight * m_stack;
 
         public int GetValue() => m_shared.m_value * m_stack;

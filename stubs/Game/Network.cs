@@ -245,8 +245,6 @@ public partial class ZNetScene : MonoBehaviour
         }
         UnityEngine.Object.Destroy(go);
     }
-
-    public bool IsAreaReady(Vector3 point) => true;
 }
 
 /// <summary>This peer: the world clock, and whether it is the server or an admin.</summary>
@@ -280,7 +278,6 @@ public partial class ZNet : MonoBehaviour
 
     public long GetUID() => m_uid;
     public bool IsServer() => s_standInIsServer;
-    public bool IsDedicated() => false;
     public bool LocalPlayerIsAdminOrHost() => s_standInIsServer || s_standInIsAdmin;
 
     public DateTime GetTime() => new DateTime((long)(m_netTime * TimeSpan.TicksPerSecond));
@@ -317,5 +314,4 @@ public partial class ZSyncTransform : MonoBehaviour
 public static partial class ZInput
 {
     public static bool IsTouchActive() => false;
-    public static bool IsGamepadActive() => false;
 }
