@@ -240,8 +240,8 @@ public partial class Inventory
     public bool HaveItem(string name) => CountItems(name) > 0;
 
     /// <summary>
-    /// Room for the stack, as the game counts it: what stacks of the same name and world level lack
-    /// (whatever their quality, though adding stacks by quality too), then empty slots.
+    /// Room for the stack: what stacks of the same name and world level lack, whatever their
+    /// quality (adding stacks by quality too, which the mod's RoomForTier narrows), then empty slots.
     /// </summary>
     public bool CanAddItem(ItemDrop.ItemData item, int stack = -1)
     {
