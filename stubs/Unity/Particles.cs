@@ -88,7 +88,7 @@ namespace UnityEngine
         }
     }
 
-    // New: opaque white throughout.
+    // A new gradient is opaque white throughout.
     [Serializable]
     public class Gradient
     {
