@@ -17,7 +17,7 @@ namespace Ragnaroll.Tests
         }
 
         [Fact]
-        public void BudSlotsShowTheirTierAsStarsInsteadOfTheDigit()
+        public void BudAndJointSlotsShowTheirTierAsStarsInsteadOfTheDigit()
         {
             Inventory inventory = Player.GetInventory();
             var buds = new ItemDrop.ItemData[5];
@@ -39,10 +39,10 @@ namespace Ragnaroll.Tests
                 Assert.Same(buds[quality].GetIcon(), grid.GetElement(quality, 0, 8).m_icon.sprite);
                 Assert.False(grid.GetElement(quality, 0, 8).m_quality.enabled);
             }
-            // A joint has no icon of its strain to stamp: its slot keeps the digit.
-            Assert.True(grid.GetElement(0, 1, 8).m_quality.enabled);
-            Assert.Equal("3", grid.GetElement(0, 1, 8).m_quality.text);
-            Assert.Same(joint.m_shared.m_icons[0], joint.GetIcon());
+            // A joint is starred like a bud, from its strain's own joint icon.
+            Assert.Equal("icon_joint_MidgardSkunk_tier3", joint.GetIcon().name);
+            Assert.Same(joint.GetIcon(), grid.GetElement(0, 1, 8).m_icon.sprite);
+            Assert.False(grid.GetElement(0, 1, 8).m_quality.enabled);
 
             // The stars are the HUD's: its fill tint at their centres (x 56), its outline tint at their tips.
             Transform star = EnemyHud.instance.m_baseHud.transform.Find("level_2/star");
