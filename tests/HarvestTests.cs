@@ -90,6 +90,37 @@ namespace Ragnaroll.Tests
         }
 
         [Fact]
+        public void WhatAFullInventoryCantTakeLiesAtThePlantUntilPickedUp()
+        {
+            Vector3 at = new Vector3(230f, 0f, 0f);
+            FertilizerBench.Set(Player, "MidgardSkunk", new NpkRatio(5, 5, 5));
+            Sow(Skunk, at);
+            Ripen();
+            Inventory inventory = Player.GetInventory();
+            inventory.RemoveAll();
+            for (int slot = 1; slot < 32; slot++) inventory.AddItem("LeatherScraps", 1, 1, 0, 0L, "", new Vector2i(slot % 8, slot / 8), false, false, true);
+            inventory.AddItem(Skunk.BudItemName, 49, 3, 0, 0L, "", new Vector2i(0, 0), false, false, true);
+
+            Pick(at);
+            Frames(1);
+            Assert.Equal("Midgard Skunk, superior quality: 2 buds, 1 seed", LastMessage(MessageHud.MessageType.Center));
+            Assert.Equal(50, Count(Skunk.BudNameToken, 3));
+            ItemDrop bud = UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single(drop => drop.m_itemData.m_shared.m_name == Skunk.BudNameToken);
+            ItemDrop seed = UnityEngine.Object.FindObjectsOfType<ItemDrop>().Single(drop => drop.m_itemData.m_shared.m_name == Skunk.SeedNameToken);
+            Assert.Equal((at, 1, 3, at, 1), (bud.transform.position, bud.m_itemData.m_stack, bud.m_itemData.m_quality, seed.transform.position, seed.m_itemData.m_stack));
+
+            // One slot freed takes the bud; the seed still finds no room and stays.
+            inventory.RemoveItem(inventory.GetItemAt(1, 0));
+            Assert.True(Player.Interact(bud.gameObject, false, false));
+            Assert.False(Player.Interact(seed.gameObject, false, false));
+            inventory.RemoveItem(inventory.GetItemAt(2, 0));
+            Assert.True(Player.Interact(seed.gameObject, false, false));
+            Frames(1);
+            Assert.Equal((51, 1), (Count(Skunk.BudNameToken, 3), Count(Skunk.SeedNameToken)));
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<ItemDrop>());
+        }
+
+        [Fact]
         public void CrossesGiveTheHybridsSeedsOnceUnlockedAndAreJournaled()
         {
             Vector3 fenris = Row(new Vector3(240f, 0f, 0f), "MidgardSkunk", "NottMist");

@@ -32,7 +32,7 @@ public static partial class PlayerProfile
     public static bool s_bypassCheatChecks;
 }
 
-public partial class ItemDrop : MonoBehaviour
+public partial class ItemDrop : MonoBehaviour, Interactable
 {
     public ItemData m_itemData = new ItemData();
 
@@ -43,6 +43,36 @@ public partial class ItemDrop : MonoBehaviour
             m_itemData.m_dropPrefab = ObjectDB.instance.GetItemPrefab(ZNetView.GetPrefabName(gameObject));
         }
     }
+
+    /// <summary>The item lying in the world: a copy of its drop prefab at the position, holding the item with this stack.</summary>
+    public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
+    {
+        ItemDrop drop = Instantiate(item.m_dropPrefab, position, rotation).GetComponent<ItemDrop>();
+        drop.m_itemData = item.Clone();
+        drop.m_itemData.m_stack = amount;
+        return drop;
+    }
+
+    /// <summary>Picking it up with the use key: what the inventory takes goes into it, the rest stays on the ground.</summary>
+    public bool Interact(Humanoid character, bool repeat, bool alt)
+    {
+        if (repeat) return false;
+        Inventory inventory = character.GetInventory();
+        int taken = m_itemData.m_stack;
+        while (taken > 0 && !inventory.CanAddItem(m_itemData, taken)) taken--;
+        if (taken == 0) return false;
+        ItemData item = m_itemData.Clone();
+        item.m_stack = taken;
+        inventory.AddItem(item);
+        m_itemData.m_stack -= taken;
+        if (m_itemData.m_stack > 0) return true;
+        ZNetView view = GetComponent<ZNetView>();
+        if (view != null && view.IsValid()) view.Destroy();
+        else Destroy(gameObject);
+        return true;
+    }
+
+    public bool UseItem(Humanoid user, ItemData item) => false;
 
     [Serializable]
     public class ItemData

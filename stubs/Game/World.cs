@@ -552,7 +552,7 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
 
     public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
 
-    /// <summary>The drop goes to the picker's inventory; without a respawn time the pickable is removed.</summary>
+    /// <summary>The drop goes to the picker; without a respawn time the pickable is removed.</summary>
     private void RPC_Pick(Humanoid picker)
     {
         m_picked = true;
@@ -570,10 +570,14 @@ public partial class Pickable : MonoBehaviour, Hoverable, Interactable
         }
     }
 
+    /// <summary>The yield falls at the pickable and the picker picks up what the inventory takes.</summary>
     private void Drop(Humanoid picker, GameObject prefab, int amount)
     {
         if (prefab == null || amount <= 0 || picker == null) return;
-        picker.GetInventory().AddItem(ZNetView.GetPrefabName(prefab), amount, 1, 0, 0L, "", true, false);
+        ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+        item.m_dropPrefab = prefab;
+        item.m_worldLevel = Game.m_worldLevel;
+        ItemDrop.DropItem(item, amount, transform.position, Quaternion.identity).Interact(picker, false, false);
     }
 }
 
