@@ -11,26 +11,16 @@ public partial class HitData
     public enum DamageType
     {
         Blunt = 1,
-        Slash = 2,
-        Pierce = 4,
-        Chop = 8,
-        Pickaxe = 16,
         Fire = 32,
         Frost = 64,
-        Lightning = 128,
-        Poison = 256,
-        Spirit = 512
+        Poison = 256
     }
 
     public enum DamageModifier
     {
         Normal,
         Resistant,
-        Weak,
-        Immune,
         Ignore,
-        VeryResistant,
-        VeryWeak,
         SlightlyResistant,
         SlightlyWeak
     }
@@ -45,17 +35,9 @@ public partial class HitData
     [Serializable]
     public struct DamageTypes
     {
-        public float m_damage;
-        public float m_blunt;
-        public float m_slash;
         public float m_pierce;
         public float m_chop;
         public float m_pickaxe;
-        public float m_fire;
-        public float m_frost;
-        public float m_lightning;
-        public float m_poison;
-        public float m_spirit;
     }
 }
 
@@ -64,7 +46,6 @@ public partial class Character : MonoBehaviour
     public string m_name = "";
     public string m_defeatSetGlobalKey = "";
     public float m_health = 100f;
-    public bool m_boss;
 
     protected ZNetView m_nview;
     protected ZSyncAnimation m_zanim;
@@ -88,7 +69,6 @@ public partial class Character : MonoBehaviour
     public float GetHealth() => m_health;
     public bool IsOwner() => m_nview == null || m_nview.IsOwner();
     public virtual bool IsTeleporting() => false;
-    public virtual bool IsPlayer() => false;
     public virtual string GetHoverName() => m_name;
 
     public Vector3 GetHeadPoint() => transform.position + Vector3.up * 1.6f;
@@ -218,8 +198,6 @@ public partial class Player : Humanoid
         if (m_localPlayer == this) m_localPlayer = null;
     }
 
-    public override bool IsPlayer() => true;
-
     /// <summary>The game calls it once the player stands in the world.</summary>
     public void OnSpawned(bool spawnValley)
     {
@@ -324,22 +302,6 @@ public partial class Skills : MonoBehaviour
     {
         None = 0,
         Swords = 1,
-        Knives = 2,
-        Clubs = 3,
-        Polearms = 4,
-        Spears = 5,
-        Blocking = 6,
-        Axes = 7,
-        Bows = 8,
-        Unarmed = 11,
-        Pickaxes = 12,
-        WoodCutting = 13,
-        Jump = 100,
-        Sneak = 101,
-        Run = 102,
-        Swim = 103,
-        Farming = 106,
-        Crafting = 107,
         All = 999
     }
 

@@ -155,8 +155,6 @@ public partial class Localization
         AddWords("English", GameWords);
     }
 
-    public string GetSelectedLanguage() => m_language;
-
     public void SetLanguage(string language) => m_language = language;
 
     internal void AddWords(string language, IEnumerable<KeyValuePair<string, string>> words)

@@ -23,9 +23,7 @@ public partial class InventoryGrid : MonoBehaviour
     public enum Modifier
     {
         Select,
-        Split,
-        Move,
-        Drop
+        Move
     }
 
     public GameObject m_elementPrefab;
@@ -133,7 +131,6 @@ public partial class InventoryGui : MonoBehaviour
 
     public Button m_tabCraft;
     public InventoryGrid m_playerGrid;
-    public InventoryGrid m_containerGrid;
     public SkillsDialog m_skillsDialog;
     public TextsDialog m_textsDialog;
     public GameObject m_trophiesPanel;
@@ -258,11 +255,6 @@ public partial class InventoryGui : MonoBehaviour
 public partial class GuiBar : MonoBehaviour
 {
     public RectTransform m_bar;
-
-    private float m_value;
-
-    public void SetValue(float value) => m_value = Mathf.Clamp01(value);
-    public float GetValue() => m_value;
 }
 
 public partial class ButtonSfx : MonoBehaviour
@@ -316,8 +308,6 @@ public partial class StoreGui : MonoBehaviour
         m_trader = null;
         if (m_rootPanel != null) m_rootPanel.SetActive(false);
     }
-
-    public bool IsVisible() => m_rootPanel != null && m_rootPanel.activeSelf;
 
     public List<Trader.TradeItem> GetItems() => m_trader == null ? new List<Trader.TradeItem>() : m_trader.GetAvailableItems();
 

@@ -95,27 +95,10 @@ public partial class ItemDrop : MonoBehaviour, Interactable
 
         public enum ItemType
         {
-            None = 0,
             Material = 1,
             Consumable = 2,
-            OneHandedWeapon = 3,
-            Bow = 4,
-            Shield = 5,
-            Helmet = 6,
-            Chest = 7,
-            Ammo = 9,
-            Customization = 10,
-            Legs = 11,
-            Hands = 12,
-            Trophy = 13,
-            TwoHandedWeapon = 14,
-            Torch = 15,
             Misc = 16,
-            Shoulder = 17,
-            Utility = 18,
-            Tool = 19,
-            AttachAtgeir = 20,
-            Fish = 21
+            Tool = 19
         }
 
         [Serializable]
@@ -137,10 +120,7 @@ public partial class ItemDrop : MonoBehaviour, Interactable
             public float m_food;
             public float m_foodStamina;
             public float m_foodEitr;
-            public float m_foodBurnTime;
-            public float m_foodRegen;
             public StatusEffect m_consumeStatusEffect;
-            public bool m_questItem;
             public PieceTable m_buildPieces;
         }
 
@@ -225,7 +205,6 @@ public partial class ItemDrop : MonoBehaviour, Interactable
 /// <summary>A grid of item stacks: the player's inventory, a chest's.</summary>
 public partial class Inventory
 {
-    private readonly string m_name;
     private readonly int m_width;
     private readonly int m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
@@ -234,12 +213,10 @@ public partial class Inventory
 
     public Inventory(string name, Sprite bkg, int w, int h)
     {
-        m_name = name;
         m_width = w;
         m_height = h;
     }
 
-    public string GetName() => m_name;
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
@@ -266,8 +243,6 @@ public partial class Inventory
         }
         return count;
     }
-
-    public bool HaveItem(string name) => CountItems(name) > 0;
 
     /// <summary>
     /// Room for the stack: what stacks of the same name and world level lack, whatever their
@@ -328,29 +303,6 @@ public partial class Inventory
         }
         Changed();
         return left == 0;
-    }
-
-    /// <summary>Places an item in a given slot: merged into a stack of its kind there, or put in the empty slot.</summary>
-    public bool AddItem(ItemDrop.ItemData item, int amount, int x, int y)
-    {
-        amount = Math.Min(amount, item.m_stack);
-        if (x < 0 || y < 0 || x >= m_width || y >= m_height) return false;
-        ItemDrop.ItemData there = GetItemAt(x, y);
-        if (there != null)
-        {
-            if (!SameKind(there, item.m_shared.m_name, item.m_quality, item.m_worldLevel)) return false;
-            int moved = Math.Min(amount, there.m_shared.m_maxStackSize - there.m_stack);
-            if (moved <= 0) return false;
-            there.m_stack += moved;
-            Changed();
-            return moved == amount;
-        }
-        ItemDrop.ItemData placed = item.Clone();
-        placed.m_stack = amount;
-        placed.m_gridPos = new Vector2i(x, y);
-        m_inventory.Add(placed);
-        Changed();
-        return true;
     }
 
     public ItemDrop.ItemData AddItem(string name, int stack, int quality, int variant, long crafterID, string crafterName, bool pickedUp = false, bool cheated = false)

@@ -62,15 +62,11 @@ public partial class StatusEffect : ScriptableObject
 
     public virtual void ResetTime() => m_time = 0f;
 
-    public float GetRemaningTime() => m_ttl - m_time;
-
     public virtual string GetTooltipString() => m_tooltip;
 
     public virtual void ModifyRaiseSkill(Skills.SkillType skill, ref float value)
     {
     }
-
-    public Character GetCharacter() => m_character;
 }
 
 public partial class SE_Stats : StatusEffect
@@ -187,8 +183,6 @@ public partial class SEMan
         m_nview = nview;
     }
 
-    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
-
     /// <summary>
     /// A running effect of the same name only has its time reset (when asked); otherwise a copy
     /// starts, set up for the character and given the item's level.
@@ -226,11 +220,6 @@ public partial class SEMan
             return true;
         }
         return false;
-    }
-
-    public void RemoveAllStatusEffects(bool quiet = false)
-    {
-        foreach (StatusEffect effect in m_statusEffects.ToArray()) RemoveStatusEffect(effect.NameHash(), quiet);
     }
 
     public bool HaveStatusEffect(int nameHash) => GetStatusEffect(nameHash) != null;
