@@ -7,19 +7,18 @@ using UnityEngine;
 
 public static partial class StringExtensionMethods
 {
-    /// <summary>A hash that stays the same across runs and machines, unlike string.GetHashCode.</summary>
+    /// <summary>A hash that stays the same across runs and machines, unlike string.GetHashCode: 32-bit FNV-1a over the characters.</summary>
     public static int GetStableHashCode(this string str)
     {
         unchecked
         {
-            int even = 5381;
-            int odd = even;
-            for (int i = 0; i < str.Length; i += 2)
+            uint hash = 2166136261u;
+            foreach (char c in str)
             {
-                even = ((even << 5) + even) ^ str[i];
-                if (i + 1 < str.Length) odd = ((odd << 5) + odd) ^ str[i + 1];
+                hash ^= c;
+                hash *= 16777619u;
             }
-            return even + odd * 1566083941;
+            return (int)hash;
         }
     }
 }
@@ -36,8 +35,6 @@ public struct ZDOID : IEquatable<ZDOID>
         ID = id;
     }
 
-    public static ZDOID None => default(ZDOID);
-    public bool IsNone() => UserID == 0 && ID == 0;
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => UserID.GetHashCode() ^ (int)ID;
@@ -50,7 +47,6 @@ public static partial class ZDOVars
 {
     public static readonly int s_plantTime = "plantTime".GetStableHashCode();
     public static readonly int s_creator = "creator".GetStableHashCode();
-    public static readonly int s_picked = "picked".GetStableHashCode();
 }
 
 /// <summary>A networked object's data: its prefab, owner, position and values by key hash.</summary>
@@ -65,14 +61,6 @@ public partial class ZDO
     public ZDOID m_uid;
     public Vector3 m_position;
 
-    public enum ObjectType
-    {
-        Default,
-        Prioritized,
-        Solid,
-        Terrain
-    }
-
     public ZDO(int prefab, long owner)
     {
         m_prefab = prefab;
@@ -81,38 +69,23 @@ public partial class ZDO
     }
 
     public int GetPrefab() => m_prefab;
-    public void SetPrefab(int prefab) => m_prefab = prefab;
     public Vector3 GetPosition() => m_position;
     public void SetPosition(Vector3 position) => m_position = position;
 
-    public long GetOwner() => m_owner;
     public void SetOwner(long owner) => m_owner = owner;
     public bool IsOwner() => ZNet.instance != null && m_owner == ZNet.instance.GetUID();
-    public bool HasOwner() => m_owner != 0;
 
     private T Get<T>(int hash, T defaultValue) => m_values.TryGetValue(hash, out object value) && value is T typed ? typed : defaultValue;
 
     public void Set(string name, string value) => m_values[name.GetStableHashCode()] = value;
     public void Set(string name, int value) => m_values[name.GetStableHashCode()] = value;
     public void Set(string name, long value) => m_values[name.GetStableHashCode()] = value;
-    public void Set(string name, float value) => m_values[name.GetStableHashCode()] = value;
-    public void Set(string name, bool value) => m_values[name.GetStableHashCode()] = value ? 1 : 0;
-    public void Set(int hash, string value) => m_values[hash] = value;
-    public void Set(int hash, int value) => m_values[hash] = value;
     public void Set(int hash, long value) => m_values[hash] = value;
-    public void Set(int hash, float value) => m_values[hash] = value;
-    public void Set(int hash, bool value) => m_values[hash] = value ? 1 : 0;
 
     public string GetString(string name, string defaultValue = "") => Get(name.GetStableHashCode(), defaultValue);
-    public string GetString(int hash, string defaultValue = "") => Get(hash, defaultValue);
     public int GetInt(string name, int defaultValue = 0) => Get(name.GetStableHashCode(), defaultValue);
-    public int GetInt(int hash, int defaultValue = 0) => Get(hash, defaultValue);
     public long GetLong(string name, long defaultValue = 0L) => Get(name.GetStableHashCode(), defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => Get(hash, defaultValue);
-    public float GetFloat(string name, float defaultValue = 0f) => Get(name.GetStableHashCode(), defaultValue);
-    public float GetFloat(int hash, float defaultValue = 0f) => Get(hash, defaultValue);
-    public bool GetBool(string name, bool defaultValue = false) => GetInt(name, defaultValue ? 1 : 0) != 0;
-    public bool GetBool(int hash, bool defaultValue = false) => GetInt(hash, defaultValue ? 1 : 0) != 0;
 }
 
 /// <summary>Gives its object a ZDO: a new one of its prefab when the object is spawned in the world.</summary>
@@ -121,15 +94,11 @@ public partial class ZNetView : MonoBehaviour
     private ZDO m_zdo;
 
     public bool m_persistent = true;
-    public bool m_distant;
-    public ZDO.ObjectType m_type;
-    public bool m_syncInitialScale;
 
     private void Awake()
     {
         if (ZNetScene.instance == null) return;
         m_zdo = ZNetScene.instance.TakeSpawnZDO() ?? ZNetScene.instance.CreateZDO(GetPrefabName(gameObject), transform.position);
-        ZNetScene.instance.AddInstance(m_zdo, this);
     }
 
     /// <summary>An object's prefab name is its own name without the clone suffix.</summary>
@@ -143,7 +112,6 @@ public partial class ZNetView : MonoBehaviour
     public ZDO GetZDO() => m_zdo;
     public bool IsValid() => m_zdo != null;
     public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
-    public bool HasOwner() => m_zdo != null && m_zdo.HasOwner();
 
     public void ClaimOwnership()
     {
@@ -156,14 +124,9 @@ public partial class ZNetView : MonoBehaviour
     }
 
     internal void ResetZDO() => m_zdo = null;
-
-    private void OnDestroy()
-    {
-        if (m_zdo != null && ZNetScene.instance != null) ZNetScene.instance.RemoveInstance(m_zdo);
-    }
 }
 
-/// <summary>The scene's registry of prefabs and of the networked objects alive in the world.</summary>
+/// <summary>The scene's registry of prefabs; it recreates saved objects and removes objects from the world.</summary>
 public partial class ZNetScene : MonoBehaviour
 {
     public static ZNetScene instance;
@@ -172,7 +135,6 @@ public partial class ZNetScene : MonoBehaviour
     public List<GameObject> m_nonNetViewPrefabs = new List<GameObject>();
 
     private readonly Dictionary<int, GameObject> m_namedPrefabs = new Dictionary<int, GameObject>();
-    private readonly Dictionary<ZDO, ZNetView> m_instances = new Dictionary<ZDO, ZNetView>();
     private ZDO m_spawnZDO;
 
     private void Awake()
@@ -230,17 +192,11 @@ public partial class ZNetScene : MonoBehaviour
         return go;
     }
 
-    internal void AddInstance(ZDO zdo, ZNetView view) => m_instances[zdo] = view;
-    internal void RemoveInstance(ZDO zdo) => m_instances.Remove(zdo);
-
-    public ZNetView FindInstance(ZDO zdo) => m_instances.TryGetValue(zdo, out ZNetView view) ? view : null;
-
     public void Destroy(GameObject go)
     {
         ZNetView view = go.GetComponent<ZNetView>();
         if (view != null && view.GetZDO() != null)
         {
-            RemoveInstance(view.GetZDO());
             view.ResetZDO();
         }
         UnityEngine.Object.Destroy(go);
@@ -277,7 +233,6 @@ public partial class ZNet : MonoBehaviour
     }
 
     public long GetUID() => m_uid;
-    public bool IsServer() => s_standInIsServer;
     public bool LocalPlayerIsAdminOrHost() => s_standInIsServer || s_standInIsAdmin;
 
     public DateTime GetTime() => new DateTime((long)(m_netTime * TimeSpan.TicksPerSecond));
@@ -287,16 +242,17 @@ public partial class ZNet : MonoBehaviour
     public void SetNetTime(double seconds) => m_netTime = seconds;
 }
 
-/// <summary>Synchronises an object's animator parameters; keeps them so they can be read back.</summary>
+/// <summary>Synchronises an object's animator parameters; keeps the triggers so they can be read back.</summary>
 public partial class ZSyncAnimation : MonoBehaviour
 {
-    private readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
     private readonly List<string> m_triggers = new List<string>();
 
-    public void SetInt(string name, int value) => m_ints[name] = value;
-    public int GetInt(string name) => m_ints.TryGetValue(name, out int value) ? value : 0;
+    /// <summary>Nothing here reads an animator's ints back, so the value is not kept.</summary>
+    public void SetInt(string name, int value)
+    {
+    }
+
     public void SetTrigger(string name) => m_triggers.Add(name);
-    public void SetBool(string name, bool value) => m_ints[name] = value ? 1 : 0;
 
     /// <summary>The triggers set so far, oldest first.</summary>
     public IReadOnlyList<string> Triggers => m_triggers;
@@ -306,7 +262,6 @@ public partial class ZSyncTransform : MonoBehaviour
 {
     public bool m_syncPosition = true;
     public bool m_syncRotation = true;
-    public bool m_syncScale;
     public bool m_characterParentSync;
 }
 

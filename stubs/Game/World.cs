@@ -14,7 +14,6 @@ public interface Interactable
 public interface Hoverable
 {
     string GetHoverText();
-    string GetHoverName();
 }
 
 public partial class Game : MonoBehaviour
@@ -110,8 +109,6 @@ public partial class EnvMan : MonoBehaviour
 
     public void SetForceEnvironment(string env) => m_forceEnv = env ?? "";
 
-    public string GetCurrentEnvironment() => m_forceEnv;
-
     public static bool IsWet()
     {
         if (instance == null) return false;
@@ -167,15 +164,6 @@ public partial class ObjectDB : MonoBehaviour
         }
         return null;
     }
-
-    public Recipe GetRecipe(ItemDrop.ItemData item)
-    {
-        foreach (Recipe recipe in m_recipes)
-        {
-            if (recipe.m_item != null && recipe.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name) return recipe;
-        }
-        return null;
-    }
 }
 
 /// <summary>A game object's effects, instantiated together where something happens.</summary>
@@ -189,11 +177,7 @@ public partial class EffectList
         public bool m_enabled = true;
         public int m_variant = -1;
         public bool m_attach;
-        public bool m_inheritParentRotation;
-        public bool m_inheritParentScale;
-        public bool m_randomRotation;
         public bool m_scale;
-        public string m_childTransform = "";
     }
 
     public EffectData[] m_effectPrefabs = new EffectData[0];
@@ -213,16 +197,6 @@ public partial class EffectList
             made.Add(go);
         }
         return made.ToArray();
-    }
-
-    public bool HasEffects()
-    {
-        if (m_effectPrefabs == null) return false;
-        foreach (EffectData effect in m_effectPrefabs)
-        {
-            if (effect != null && effect.m_enabled && effect.m_prefab != null) return true;
-        }
-        return false;
     }
 }
 
@@ -301,28 +275,15 @@ public partial class Piece : MonoBehaviour
         public ItemDrop m_resItem;
         public int m_amount = 1;
         public int m_amountPerLevel = 1;
-        public int m_extraAmountOnlyOneIngredient;
         public bool m_recover = true;
 
         public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
     }
 
-    public enum PieceCategory
-    {
-        Misc = 0,
-        Crafting = 1,
-        BuildingWorkbench = 2,
-        BuildingStonecutter = 3,
-        Furniture = 4,
-        All = 100
-    }
-
     public string m_name = "";
     public string m_description = "";
     public Sprite m_icon;
-    public PieceCategory m_category;
     public bool m_cultivatedGroundOnly;
-    public CraftingStation m_craftingStation;
     public Requirement[] m_resources = new Requirement[0];
     public EffectList m_placeEffect = new EffectList();
 
@@ -337,8 +298,6 @@ public partial class Piece : MonoBehaviour
     {
         if (m_nview != null && m_nview.IsValid() && m_nview.IsOwner()) m_nview.GetZDO().Set(ZDOVars.s_creator, uid);
     }
-
-    public long GetCreator() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetLong(ZDOVars.s_creator, 0L) : 0L;
 }
 
 public partial class PieceTable : MonoBehaviour
@@ -352,7 +311,6 @@ public partial class Recipe : ScriptableObject
     public int m_amount = 1;
     public bool m_enabled = true;
     public CraftingStation m_craftingStation;
-    public CraftingStation m_repairStation;
     public int m_minStationLevel = 1;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
 }
@@ -360,7 +318,6 @@ public partial class Recipe : ScriptableObject
 public partial class CraftingStation : MonoBehaviour
 {
     public string m_name = "";
-    public Sprite m_icon;
     public float m_useDistance = 2f;
     public int m_useAnimation;
     public EffectList m_craftItemEffects = new EffectList();
@@ -387,7 +344,6 @@ public partial class Fermenter : MonoBehaviour
 public partial class Destructible : MonoBehaviour
 {
     public EffectList m_hitEffect = new EffectList();
-    public EffectList m_destroyedEffect = new EffectList();
 }
 
 /// <summary>
@@ -399,13 +355,7 @@ public partial class Plant : SlowUpdate, Hoverable
     public enum Status
     {
         Healthy,
-        NoSun,
-        NotCultivated,
-        WrongBiome,
-        NoSpace,
-        TooHot,
-        TooCold,
-        NoAttachPiece
+        NotCultivated
     }
 
     public string m_name = "Plant";
@@ -506,8 +456,6 @@ public partial class Plant : SlowUpdate, Hoverable
         string text = m_name + " ( $piece_plant_" + m_status.ToString().ToLowerInvariant() + " )";
         return Localization.instance != null ? Localization.instance.Localize(text) : text;
     }
-
-    public string GetHoverName() => m_name;
 }
 
 /// <summary>Something picked by hand: it drops its item, then is gone unless it grows back.</summary>
@@ -618,7 +566,6 @@ public partial class Trader : MonoBehaviour, Hoverable, Interactable
     }
 
     public string GetHoverText() => m_name;
-    public string GetHoverName() => m_name;
 
     public bool Interact(Humanoid character, bool hold, bool alt)
     {
