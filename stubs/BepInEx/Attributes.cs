@@ -32,11 +32,8 @@ namespace BepInEx
         public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency)
         {
             DependencyGUID = guid;
-            Flags = flags;
         }
 
         public string DependencyGUID { get; }
-
-        public DependencyFlags Flags { get; }
     }
 }

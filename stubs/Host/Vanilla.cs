@@ -12,10 +12,10 @@ namespace StandIn
     internal static class Vanilla
     {
         internal const int LayerDefault = 0;
-        internal const int LayerItem = 12;
-        internal const int LayerPiece = 10;
-        internal const int LayerPieceNonSolid = 16;
-        internal const int LayerUi = 5;
+        internal const int LayerItem = 1;
+        internal const int LayerPiece = 2;
+        internal const int LayerPieceNonSolid = 3;
+        internal const int LayerUi = 4;
 
         private static GameObject s_container;
         private static readonly Dictionary<string, GameObject> s_effects = new Dictionary<string, GameObject>();

@@ -10,15 +10,11 @@ namespace Jotunn.Configs
     public static class CraftingStations
     {
         public const string Workbench = "piece_workbench";
-        public const string Forge = "forge";
-        public const string Cauldron = "piece_cauldron";
     }
 
     public static class PieceTables
     {
-        public const string Hammer = "_HammerPieceTable";
         public const string Cultivator = "_CultivatorPieceTable";
-        public const string Hoe = "_HoePieceTable";
     }
 
     public class RequirementConfig
@@ -58,7 +54,6 @@ namespace Jotunn.Configs
         public string Description { get; set; } = "";
         public Sprite Icon { get; set; }
         public string PieceTable { get; set; } = "";
-        public string CraftingStation { get; set; } = "";
         public RequirementConfig[] Requirements { get; set; } = new RequirementConfig[0];
     }
 
@@ -80,25 +75,21 @@ namespace Jotunn.Entities
     {
         public GameObject ItemPrefab { get; }
         public ItemDrop ItemDrop { get; }
-        public bool FixReference { get; }
 
         public CustomItem(GameObject itemPrefab, bool fixReference)
         {
             ItemPrefab = itemPrefab;
             ItemDrop = itemPrefab == null ? null : itemPrefab.GetComponent<ItemDrop>();
-            FixReference = fixReference;
         }
     }
 
     public class CustomStatusEffect
     {
         public StatusEffect StatusEffect { get; }
-        public bool FixReference { get; }
 
         public CustomStatusEffect(StatusEffect statusEffect, bool fixReference)
         {
             StatusEffect = statusEffect;
-            FixReference = fixReference;
         }
     }
 
@@ -124,14 +115,12 @@ namespace Jotunn.Entities
         public GameObject PiecePrefab { get; }
         public Piece Piece { get; }
         public PieceConfig Config { get; }
-        public bool FixReference { get; }
 
         public CustomPiece(GameObject piecePrefab, bool fixReference, PieceConfig config)
         {
             PiecePrefab = piecePrefab;
             Piece = piecePrefab == null ? null : piecePrefab.GetComponent<Piece>();
             Config = config;
-            FixReference = fixReference;
         }
     }
 
@@ -141,35 +130,16 @@ namespace Jotunn.Entities
         public abstract string Name { get; }
         public abstract string Help { get; }
         public virtual bool IsCheat => false;
-        public virtual bool IsNetwork => false;
 
         public abstract void Run(string[] args, Terminal context);
-
-        public virtual List<string> CommandOptionList() => new List<string>();
     }
 
-    /// <summary>A mod's texts, by language.</summary>
+    /// <summary>A mod's texts, by language; they go into the game's tables.</summary>
     public class CustomLocalization
     {
-        private readonly Dictionary<string, Dictionary<string, string>> m_translations = new Dictionary<string, Dictionary<string, string>>();
-
         public void AddTranslation(ref string language, Dictionary<string, string> translations)
         {
-            if (!m_translations.TryGetValue(language, out Dictionary<string, string> table))
-            {
-                table = new Dictionary<string, string>();
-                m_translations[language] = table;
-            }
-            foreach (KeyValuePair<string, string> pair in translations) table[pair.Key] = pair.Value;
             Localization.instance.AddWords(language, translations);
-        }
-
-        public IEnumerable<string> GetLanguages() => m_translations.Keys;
-
-        public bool TryTranslate(string language, string token, out string text)
-        {
-            text = null;
-            return m_translations.TryGetValue(language, out Dictionary<string, string> table) && table.TryGetValue(token, out text);
         }
     }
 }
@@ -178,32 +148,20 @@ namespace Jotunn.Utils
 {
     public enum CompatibilityLevel
     {
-        NotEnforced,
-        VersionCheckOnly,
-        EveryoneMustHaveMod,
-        ClientMustHaveMod,
-        ServerMustHaveMod
+        EveryoneMustHaveMod
     }
 
     public enum VersionStrictness
     {
-        None,
-        Major,
-        Minor,
-        Patch
+        Minor
     }
 
     /// <summary>How strictly clients and servers must share the mod; read when peers connect, which one peer never does.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
-        public CompatibilityLevel EnforceModOnClients { get; }
-        public VersionStrictness EnforceSameVersion { get; }
-
         public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
         {
-            EnforceModOnClients = enforceModOnClients;
-            EnforceSameVersion = enforceSameVersion;
         }
     }
 
@@ -229,8 +187,4 @@ namespace Jotunn.Utils
 public sealed class ConfigurationManagerAttributes
 {
     public bool? IsAdminOnly;
-    public bool? Browsable;
-    public bool? IsAdvanced;
-    public int? Order;
-    public string Category;
 }

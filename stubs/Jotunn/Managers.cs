@@ -243,14 +243,9 @@ namespace Jotunn.Managers
     {
         public static CommandManager Instance { get; } = new CommandManager();
 
-        private readonly List<ConsoleCommand> m_commands = new List<ConsoleCommand>();
-
-        public IReadOnlyList<ConsoleCommand> CustomCommands => m_commands;
-
         /// <summary>Registers with the game's console; the command runs on the words after its name.</summary>
         public void AddConsoleCommand(ConsoleCommand command)
         {
-            m_commands.Add(command);
             new Terminal.ConsoleCommand(command.Name, command.Help, args =>
             {
                 string[] words = new string[Math.Max(0, args.Args.Length - 1)];
@@ -298,7 +293,7 @@ namespace Jotunn.Managers
         private static GameObject Canvas(string name, Transform parent, int order)
         {
             var go = new GameObject(name, typeof(RectTransform), typeof(Canvas));
-            go.layer = 5;
+            go.layer = parent.gameObject.layer;
             go.transform.SetParent(parent, false);
             var canvas = go.GetComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;

@@ -18,14 +18,6 @@ namespace UnityEngine
         private GameObject m_container;
         private bool m_unloaded;
 
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            using (var stream = new MemoryStream(binary))
-            {
-                return LoadFromStream(stream);
-            }
-        }
-
         public static AssetBundle LoadFromStream(Stream stream)
         {
             var bundle = new AssetBundle();
@@ -43,8 +35,6 @@ namespace UnityEngine
         }
 
         public bool Contains(string name) => !m_unloaded && m_names.Contains(name);
-
-        public string[] GetAllAssetNames() => m_names.ToArray();
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 

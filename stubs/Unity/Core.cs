@@ -29,8 +29,6 @@ namespace UnityEngine
             set => m_name = value ?? "";
         }
 
-        public int GetInstanceID() => m_instanceId;
-
         public override string ToString() => name + " (" + GetType().Name + ")";
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => m_instanceId;
@@ -290,8 +288,6 @@ namespace UnityEngine
 
         internal void SetActiveSilently(bool value) => m_activeSelf = value;
 
-        public bool CompareTag(string value) => tag == value;
-
         internal Component AttachSilently(Type type)
         {
             var component = (Component)Activator.CreateInstance(type, true);
@@ -340,12 +336,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -388,17 +378,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                found.AddRange(t.gameObject.GetComponents<T>());
-            }
-            return found.ToArray();
         }
 
         /// <summary>The live root object of that name, or a path below it.</summary>
@@ -444,19 +423,15 @@ namespace UnityEngine
             set => m_gameObject.tag = value;
         }
 
-        public bool CompareTag(string value) => m_gameObject.CompareTag(value);
-
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-        public bool TryGetComponent<T>(out T component) => m_gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => m_gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -473,8 +448,6 @@ namespace UnityEngine
                 if (gameObject != null) Lifecycle.Refresh(gameObject);
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -521,19 +494,11 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_seconds;
-
-        public WaitForSeconds(float seconds) => m_seconds = seconds;
-    }
-
-    /// <summary>A routine stepped once a frame; a yielded WaitForSeconds holds it until its time.</summary>
+    /// <summary>A routine stepped once a frame; a yielded routine runs within it until it ends.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         private readonly MonoBehaviour m_owner;
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
-        private float m_resumeAt;
         internal bool m_done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -544,7 +509,7 @@ namespace UnityEngine
 
         internal void Step()
         {
-            if (m_done || Time.time < m_resumeAt) return;
+            if (m_done) return;
             while (m_stack.Count > 0)
             {
                 IEnumerator top = m_stack.Peek();
@@ -559,10 +524,6 @@ namespace UnityEngine
                     m_stack.Push(nested);
                     continue;
                 }
-                if (yielded is WaitForSeconds wait)
-                {
-                    m_resumeAt = Time.time + wait.m_seconds;
-                }
                 return;
             }
             m_done = true;
@@ -574,50 +535,25 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => time;
-        public static float timeScale { get; set; } = 1f;
     }
 
+    // The digit keys follow each other: the hotbar reads Alpha0 + its slot's number.
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325
+        Escape = 1,
+        Alpha0 = 10, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8
     }
 
     public static class Input
     {
         internal static readonly HashSet<KeyCode> Pressed = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
 
         public static bool GetKeyDown(KeyCode key) => Pressed.Contains(key);
-        public static bool GetKey(KeyCode key) => Held.Contains(key) || Pressed.Contains(key);
     }
 
     public static class Debug
     {
-        public static void Log(object message) => System.Console.WriteLine(message);
-        public static void LogWarning(object message) => System.Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => System.Console.Error.WriteLine("Error: " + message);
-
         public static void LogException(Exception exception)
         {
             StandInEngine.Exceptions.Add(exception);
@@ -627,28 +563,19 @@ namespace UnityEngine
 
     /// <summary>
     /// The stand-in's own controls, which the real engine has no counterpart for: running a frame,
-    /// pressing and holding keys, and the exceptions that scripts threw (Unity logs and goes on).
+    /// pressing keys, and the exceptions that scripts threw (Unity logs and goes on).
     /// </summary>
     public static class StandInEngine
     {
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
-        /// <summary>Work the game itself does each frame after the scripts' Update.</summary>
-        public static event Action<float> FrameWork;
-
         /// <summary>The key reads as pressed during the next frame only.</summary>
         public static void PressKey(KeyCode key) => Input.Pressed.Add(key);
 
-        public static void HoldKey(KeyCode key, bool held)
-        {
-            if (held) Input.Held.Add(key);
-            else Input.Held.Remove(key);
-        }
-
         /// <summary>
         /// One frame of dt seconds: the clock advances, Start runs before a script's first
-        /// Update, then FixedUpdate and Update, the game's own frame work, coroutines and
-        /// LateUpdate; the destroys due happen at the end.
+        /// Update, then FixedUpdate and Update, coroutines and LateUpdate; the destroys due
+        /// happen at the end.
         /// </summary>
         public static void RunFrame(float dt)
         {
@@ -672,14 +599,6 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in behaviours)
             {
                 if (Lifecycle.IsRunning(behaviour)) Lifecycle.Call(behaviour, "Update");
-            }
-            try
-            {
-                FrameWork?.Invoke(dt);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
             }
             foreach (MonoBehaviour behaviour in behaviours)
             {
@@ -1015,22 +934,6 @@ namespace UnityEngine
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
 
-        public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-
-        public void SetAsLastSibling()
-        {
-            if (m_parent == null) return;
-            m_parent.m_children.Remove(this);
-            m_parent.m_children.Add(this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            if (m_parent == null) return;
-            m_parent.m_children.Remove(this);
-            m_parent.m_children.Insert(0, this);
-        }
-
         public Vector3 localPosition
         {
             get => m_localPosition;
@@ -1064,8 +967,6 @@ namespace UnityEngine
         }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 

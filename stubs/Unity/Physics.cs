@@ -35,10 +35,10 @@ namespace UnityEngine
         public static string LayerToName(int layer) => layer switch
         {
             0 => "Default",
-            5 => "UI",
-            10 => "piece",
-            12 => "item",
-            16 => "piece_nonsolid",
+            1 => "item",
+            2 => "piece",
+            3 => "piece_nonsolid",
+            4 => "UI",
             _ => ""
         };
     }
