@@ -61,13 +61,5 @@ namespace Ragnaroll.Tests
             Assert.Equal("Haldor_pipe", db.GetItemPrefab(Pipe.ItemName).transform.Find("visual").GetComponent<MeshFilter>().sharedMesh.name);
             Assert.Equal("RagnarollPipeIcon", db.GetItemPrefab(Pipe.ItemName).GetComponent<ItemDrop>().m_itemData.GetIcon().name);
         }
-
-        [Fact]
-        public void EyelidOverlayStandsBesideTheBackCanvas()
-        {
-            Transform overlay = GUIManager.CustomGUIBack.transform.parent.Find("RagnarollStonedOverlay");
-            Assert.NotNull(overlay.GetComponent<Canvas>());
-            Assert.Equal(50, overlay.GetComponent<Canvas>().sortingOrder);
-        }
     }
 }

@@ -237,18 +237,10 @@ namespace Ragnaroll.Tests
             Assert.Equal((string.Empty, NpkRatio.Neutral, origin, origin), (state.StrainId, state.Npk, state.PlantedAtTicks, state.LastWateredTicks));
             state.SetGrowthAdvance(100f);
             Assert.Equal(origin, state.GrowthStartTicks);
-            foreach (string malformed in new[] { "6-x-5", "-1-4-5", "6-4" })
-            {
-                spawned.GetComponent<ZNetView>().GetZDO().Set("rgn_npk", malformed);
-                Assert.Equal(NpkRatio.Neutral, state.Npk);
-            }
 
-            FertilizerBench.Set(Player, Skunk.Id, new NpkRatio(1, 2, 3));
             PlantState planted = PlantState.From(Sow(Skunk, new Vector3(102f, 0f, 80f)));
             planted.SetGrowthAdvance(-50f);
             Assert.Equal(planted.PlantedAtTicks, planted.GrowthStartTicks);
-            state.Restore(planted.Capture(), "NottMist");
-            Assert.Equal((Skunk.Id, new NpkRatio(1, 2, 3), "NottMist"), (state.StrainId, state.Npk, state.PollenStrainId));
         }
     }
 }

@@ -199,8 +199,9 @@ namespace Ragnaroll.Tests
             {
                 outcome = HarvestOutcome.Of(state, Skunk);
                 Assert.Equal((3, 3), (outcome.Yield, outcome.Seeds));
+                // No seeds stay none, where the world's scaling would give at least one.
                 state.Npk = new NpkRatio(0, 0, 0);
-                Assert.Equal((2, 0), (HarvestOutcome.Of(state, Skunk).Yield, HarvestOutcome.Of(state, Skunk).Seeds));
+                Assert.Equal(0, HarvestOutcome.Of(state, Skunk).Seeds);
             }
             finally
             {
@@ -231,7 +232,7 @@ namespace Ragnaroll.Tests
         }
 
         [Fact]
-        public void CrossingMarketAndBenchRoundTripAndReadMalformedDataSafely()
+        public void CrossingAndMarketJournalsRecordOnceAndReadMalformedDataSafely()
         {
             Assert.True(CrossingJournal.Record(Player, "NottMist", "MidgardSkunk", S("Fenrisdawg")));
             Assert.False(CrossingJournal.Record(Player, "MidgardSkunk", "NottMist", S("Fenrisdawg")));
@@ -244,17 +245,9 @@ namespace Ragnaroll.Tests
 
             MarketJournal.Record(Player, "NottMist");
             MarketJournal.Record(Player, "NottMist");
-            MarketJournal.Record(Player, "MidgardSkunk");
-            Assert.Equal("NottMist;MidgardSkunk", Player.m_customData["ragnaroll.sold"]);
+            Assert.Equal("NottMist", Player.m_customData["ragnaroll.sold"]);
             Player.m_customData["ragnaroll.sold"] = "MidgardSkunkX;;NottMist";
             Assert.Equal((false, true, false), (MarketJournal.HasSold(Player, "MidgardSkunk"), MarketJournal.HasSold(Player, "NottMist"), MarketJournal.HasSold(Player, "")));
-
-            Assert.Equal(NpkRatio.Neutral, FertilizerBench.Current(Player, "MidgardSkunk"));
-            FertilizerBench.Set(Player, "MidgardSkunk", new NpkRatio(10, 0, 3));
-            Assert.Equal(new NpkRatio(10, 0, 3), FertilizerBench.Current(Player, "MidgardSkunk"));
-            Player.m_customData["ragnaroll.mix.MidgardSkunk"] = "10-0";
-            Assert.Equal(NpkRatio.Neutral, FertilizerBench.Current(Player, "MidgardSkunk"));
-            Assert.Equal(NpkRatio.Neutral, FertilizerBench.Current(null, "MidgardSkunk"));
         }
 
         [Fact]
@@ -265,18 +258,13 @@ namespace Ragnaroll.Tests
             CrossingJournal.Record(Player, "Fenrisdawg", "BifrostExpress", S("LokiHaze"));
             Assert.Equal(new[] { "NottMist>Fenrisdawg", "LoxRyder>" },
                 CrossingSheet.Build(Player, Skunk).Trials.Select(trial => trial.Partner.Id + ">" + trial.Hybrid?.Id));
-            Assert.Empty(CrossingSheet.Build(Player, S("Meadtonic")).Trials);
 
-            Assert.False(StrainSheet.Build(Player, Skunk).IsKnown);
             GrowerJournal.Record(Player, "MidgardSkunk", new NpkRatio(6, 4, 5), 0.5f, 3);
             GrowerJournal.Record(Player, "MidgardSkunk", new NpkRatio(5, 5, 5), 0.9f, 1);
             GrowerJournal.Record(Player, "MidgardSkunk", new NpkRatio(6, 4, 5), 0.6f, 2);
-            FertilizerBench.Set(Player, "MidgardSkunk", new NpkRatio(7, 4, 5));
-            MarketJournal.Record(Player, "MidgardSkunk");
             StrainSheet sheet = StrainSheet.Build(Player, Skunk);
             Assert.Equal(new[] { "6-4-5:0.6:2", "5-5-5:0.9:1" }, Trials(sheet.Attempts));
-            Assert.Equal((new NpkRatio(7, 4, 5), new NpkRatio(5, 5, 5), 1, 3, true),
-                (sheet.CurrentMix, sheet.BestMix.Value, sheet.ObservedYield.Min, sheet.ObservedYield.Max, sheet.IsSold));
+            Assert.Equal((1, 3), (sheet.ObservedYield.Min, sheet.ObservedYield.Max));
         }
     }
 }

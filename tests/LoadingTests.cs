@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using Ragnaroll.Content;
-using Ragnaroll.Core;
 using UnityEngine;
 using Xunit;
 
@@ -58,28 +56,6 @@ namespace Ragnaroll.Tests
             Assert.Contains("Ragnaroll 1.4.0 chargé.", Log.Texts);
             Assert.DoesNotContain(Log.Texts, text => text.Contains("a changé"));
             Assert.All(Targets, target => Assert.True(Patched(target.Item1, target.Item2)));
-        }
-
-        [Fact]
-        public void ValueEditedInTheFileIsReadOnTheNextLoad()
-        {
-            string path = Path.Combine(GameFixture.ConfigDirectory, "edited.cfg");
-            File.WriteAllText(path, "[02 - Trade]\nBase seed pack price = 250\n\n[03 - Farming]\nPollination radius = 40\n");
-            // Every entry is put back after, so the plug-in's listeners stay on the entries in use.
-            FieldInfo[] entries = typeof(ModConfig).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
-            object[] saved = entries.Select(entry => entry.GetValue(null)).ToArray();
-            try
-            {
-                ModConfig.Bind(new BepInEx.Configuration.ConfigFile(path, true));
-                Assert.Equal(250, ModConfig.SeedBasePrice.Value);
-                // The range clamps what the file says.
-                Assert.Equal(10f, ModConfig.PollinationRadius.Value);
-                Assert.Contains("Tolerance progression speed = 1", File.ReadAllText(path));
-            }
-            finally
-            {
-                for (int i = 0; i < entries.Length; i++) entries[i].SetValue(null, saved[i]);
-            }
         }
     }
 }

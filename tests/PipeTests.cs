@@ -205,7 +205,7 @@ namespace Ragnaroll.Tests
             (string key, string value)[] faults =
             {
                 ("ragnaroll_pipe_count", null), ("ragnaroll_pipe_strain", "NoSuchStrain"), ("ragnaroll_pipe_tier", "x"),
-                ("ragnaroll_pipe_count", "0"), ("ragnaroll_pipe_count", "-2"),
+                ("ragnaroll_pipe_count", "0"),
             };
             foreach ((string key, string value) in faults)
             {

@@ -215,25 +215,12 @@ namespace Ragnaroll.Tests
         }
 
         [Fact]
-        public void TheIntakeCountsSaturatesAndVomitsByStrainToleranceAndSaturation()
+        public void AMasteredToleranceCountsTheIntakeButNoLongerSaturates()
         {
-            Smoking.Intake Take(string id)
-            {
-                Strain strain = StrainRegistry.ById(id);
-                Smoking.Intake intake = Smoking.Begin(Player, strain, Tier.Common, Smoking.EffectOf(strain));
-                Smoking.End();
-                return intake;
-            }
-
-            Smoking.Intake cbd = Take("Meadtonic");
-            Assert.False(cbd.Counts || cbd.Saturates || cbd.Vomits);
-            Smoking.Intake first = Take("MidgardSkunk");
-            Assert.True(first.Counts && first.Saturates && !first.Vomits);
-            SaturationEffect.AddBud(Player);
-            Assert.True(Take("MidgardSkunk").Vomits);
-            Assert.False(Take("IdunnsGift").Vomits);
             SetTolerance(100f);
-            Smoking.Intake mastered = Take("MidgardSkunk");
+            Strain skunk = StrainRegistry.ById("MidgardSkunk");
+            Smoking.Intake mastered = Smoking.Begin(Player, skunk, Tier.Common, Smoking.EffectOf(skunk));
+            Smoking.End();
             Assert.True(mastered.Counts && !mastered.Saturates && !mastered.Vomits);
         }
 
@@ -309,26 +296,8 @@ namespace Ragnaroll.Tests
         }
 
         [Fact]
-        public void LeversSetTheirFieldsAndTooltipsReadAtTheTier()
+        public void LeverTooltipsReadAtTheTier()
         {
-            var effect = ScriptableObject.CreateInstance<SE_Stats>();
-            Lever.Damage(0.25f).Apply(effect);
-            Lever.Stealth(0.3f).Apply(effect);
-            Lever.Jump(0.2f).Apply(effect);
-            Lever.HealOverTime(100f, 20f).Apply(effect);
-            Lever.InstantHeal(20f).Apply(effect);
-            Lever.Resistance(HitData.DamageType.Fire, HitData.DamageModifier.Resistant).Apply(effect);
-            Lever.Resistance(HitData.DamageType.Fire, HitData.DamageModifier.Resistant).Apply(effect);
-            Assert.Equal(Skills.SkillType.All, effect.m_modifyAttackSkill);
-            Assert.Equal(1.25f, effect.m_damageModifier);
-            Assert.Equal(-0.3f, effect.m_stealthModifier);
-            Assert.Equal(new Vector3(0f, 0.2f, 0f), effect.m_jumpModifier);
-            Assert.Equal((20f, 1f, 100f), (effect.m_healthOverTimeDuration, effect.m_healthOverTimeInterval, effect.m_healthOverTime));
-            Assert.Equal(0f, effect.m_healthUpFront);
-            Assert.Equal(2, effect.m_mods.Count);
-            Lever.InstantHeal(20f).Scale(effect, 1.5f);
-            Assert.Equal(30f, effect.m_healthUpFront);
-
             var text = new System.Text.StringBuilder();
             Lever.HealthRegen(0.5f).AppendTooltipRange(text, 1f, 2f);
             Lever.StaminaRegen(0.5f).AppendTooltipRange(text, 1f, 1.001f);

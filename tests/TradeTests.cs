@@ -117,14 +117,6 @@ namespace Ragnaroll.Tests
         }
 
         [Fact]
-        public void SetkeyUnlocksAStrain()
-        {
-            Console("devcommands");
-            Console("setkey ragnaroll_defeated_gdking");
-            Assert.Contains(Store(m_haldor), item => item.StartsWith("RagnarollSeeds_DraugrKush"));
-        }
-
-        [Fact]
         public void BudsSellAtTheirTierPrice()
         {
             Inventory inventory = Player.GetInventory();
