@@ -243,11 +243,6 @@ public partial class Localization
         { "enemy_frozenking", "the Frozen King" },
         { "piece_plant_healthy", "Healthy" },
         { "piece_plant_notcultivated", "Not cultivated" },
-        { "piece_plant_nosun", "No sun" },
-        { "piece_plant_wrongbiome", "Wrong biome" },
-        { "piece_plant_nospace", "No space" },
-        { "piece_plant_toohot", "Too hot" },
-        { "piece_plant_toocold", "Too cold" },
         { "KEY_Use", "E" },
     };
 }
