@@ -65,10 +65,7 @@ public partial class ItemDrop : MonoBehaviour, Interactable
         item.m_stack = taken;
         inventory.AddItem(item);
         m_itemData.m_stack -= taken;
-        if (m_itemData.m_stack > 0) return true;
-        ZNetView view = GetComponent<ZNetView>();
-        if (view != null && view.IsValid()) view.Destroy();
-        else Destroy(gameObject);
+        if (m_itemData.m_stack == 0) ZNetScene.instance.Destroy(gameObject);
         return true;
     }
 
