@@ -118,6 +118,12 @@ namespace Ragnaroll.Tests
             Assert.Equal(health + 60f * 4f, Player.GetHealth());
             Assert.Equal(level, Tolerance.Level(Player));
             Assert.Equal(minutes, SaturationEffect.MinutesOf(Player), 2);
+
+            // Started outside an intake, the effect heals at power one.
+            Player.GetSEMan().RemoveStatusEffect(Effect("Meadtonic").NameHash());
+            health = Player.GetHealth();
+            Player.GetSEMan().AddStatusEffect(Smoking.EffectOf(StrainRegistry.ById("Meadtonic")));
+            Assert.Equal(health + 60f, Player.GetHealth());
         }
 
         [Fact]

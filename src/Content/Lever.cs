@@ -211,9 +211,9 @@ namespace Ragnaroll.Content
                     effect.m_healthOverTimeInterval = 1f;
                     Scale(effect, 1f);
                     break;
-                // Writes nothing here: the instant heal's amount reaches the effect only through
-                // Scale.
+                // The instant heal's amount is set by Scale at power one, as regen is.
                 case Kind.InstantHeal:
+                    Scale(effect, 1f);
                     break;
             }
         }

@@ -69,7 +69,13 @@ namespace Ragnaroll.Content
             s_pivot = new Vector2(rendered.pivot.x / rect.width, rendered.pivot.y / rect.height);
             s_pixelsPerUnit = rendered.pixelsPerUnit;
             s_empty = texture.GetPixels32();
-            // Icons composed over the previous empty pixels are dropped.
+            // Icons composed over the previous empty pixels are dropped, with their textures.
+            foreach (Sprite old in Loaded.Values)
+            {
+                if (old == null) continue;
+                UnityEngine.Object.Destroy(old.texture);
+                UnityEngine.Object.Destroy(old);
+            }
             Loaded.Clear();
 
             Sprite sprite = IconSprite(s_empty, "RagnarollPipeIcon");

@@ -489,6 +489,7 @@ namespace Ragnaroll.Gui
             // The sliders exist only on the Nutrition tab. On other tabs, or if any slider is
             // missing, nothing is written.
             if (_strainId == null || _sliderN == null || _sliderP == null || _sliderK == null) return;
+            if (!_sliderN.Created || !_sliderP.Created || !_sliderK.Created) return;
             var player = Player.m_localPlayer;
             if (player == null) return;
 
@@ -569,6 +570,9 @@ namespace Ragnaroll.Gui
             /// 0 when no slider was created.
             /// </summary>
             internal int Value => _slider != null ? Mathf.RoundToInt(_slider.value) : 0;
+
+            /// <summary>False when the slider widget could not be created: its 0 is no dose.</summary>
+            internal bool Created => _slider != null;
 
             internal NpkSlider(string letter, int initial, float y)
             {
