@@ -9,8 +9,7 @@ using UnityEngine;
 
 namespace Ragnaroll.Content;
 
-/// <summary>Gives the custom plants their own modelling (docs/21-feuille-de-route-technique-
-/// ragnaroll.md, jalon 6 — the visual pipeline decided in doc 36 §2-3).
+/// <summary>Gives the custom plants their own modelling.
 ///
 /// A strain was drawn with the carrot's model: hemp next to carrot was both false and a missed identity.
 /// This takes what a strain holds against the model, by rebinding it, without any copy of the visual
@@ -19,7 +18,7 @@ namespace Ragnaroll.Content;
 ///
 /// One model per stage, named <c>plant_</c> plus stage plus '<c>_</c>' plus strain plus '<c>_</c>' plus
 /// variant index. A variant is a whole model — its own mesh and its own texture —, drawn per plant from a
-/// hash of where it stands: deterministic, no RNG state, the same at every client (doc 21 §8.4). A strain
+/// hash of where it stands: deterministic, no RNG state, the same at every client. A strain
 /// without its own model falls back on its family's; the vanilla model remains as the ultimate one.
 ///
 /// The atlas is the model's unless the strain has its own: the model provides the shapes, the atlas the
@@ -36,7 +35,7 @@ internal static class PlantModels
     private static readonly AccessTools.FieldRef<Plant, GameObject> UnhealthyGrown =
         AccessTools.FieldRefAccess<Plant, GameObject>("m_unhealthyGrown");
 
-    // One material per (model, atlas, health), shared by every plant of the strain (doc 21 §3.3.3).
+    // One material per (model, atlas, health), shared by every plant of the strain.
     private static readonly Dictionary<string, Material> Materials = [];
 
     // Variant meshes by the mesh they replace: PlantVariation finds its own model's variants
@@ -123,8 +122,7 @@ internal static class PlantModels
         return true;
     }
 
-    // --- items (step 2.3 of the same plan: bud, seed, joint like the strain, inert paper like the
-    // workshop's) --------------------------------------------------------------------------------
+    // --- items (bud, seed, joint like the strain, inert paper like the workshop's) ---------------
 
     // The item's looking model, and a box collider that follows the model, whatever its own size.
     //
@@ -234,7 +232,7 @@ internal static class PlantModels
     // The pipe's resting turn in the world.
     private static readonly Quaternion PipeRest = Quaternion.Euler(-90f, 0f, 0f);
 
-    // The inventory's photo, not the world's silhouette (doc 45 §4.2, doc 49 §3.2).
+    // The inventory's photo, not the world's silhouette.
     private static readonly Quaternion PipeIconRotation = Quaternion.AngleAxis(40f, Vector3.forward)
         * Quaternion.AngleAxis(40f, Vector3.right) * Quaternion.AngleAxis(90f, Vector3.up);
 
@@ -458,7 +456,7 @@ internal static class PlantModels
         // Healthy plants get white; sick ones get the channel ratio from TryGetTemplate.
         if (material.HasProperty("_Color")) material.SetColor("_Color", sickTint ?? Color.white);
         // Detail displacement's ceiling: a model standing taller than the vanilla plant would have its
-        // top cut away (doc 21 §3.3.5); the vanilla contract for any other height.
+        // top cut away; the vanilla contract for any other height.
         if (matchHeight && material.HasProperty("_Height")) material.SetFloat("_Height", Height(model));
 
         Materials[key] = material;

@@ -10,7 +10,7 @@ namespace Ragnaroll.Content;
 /// sized by the tier of its harvest.
 ///
 /// This is drawn from a hash of the plant's position when it spawns: deterministic, no RNG state,
-/// server and every client alike (doc 21 §8.4 — no RNG at runtime).</summary>
+/// server and every client alike.</summary>
 internal sealed class PlantVariation : MonoBehaviour
 {
     private const float GrowingSpread = 0.1f;
@@ -29,7 +29,7 @@ internal sealed class PlantVariation : MonoBehaviour
         // low bits the variant.
         uint spread = Hash(transform.position);
         bool ripe = GetComponent<Pickable>() != null;
-        // A crop's tier shows in its size (doc 21 §3.3.6): ripe only, where the model is what the drop
+        // A crop's tier shows in its size: ripe only, where the model is what the drop
         // is, never the stem.
         float scale = Mathf.Max(MinScale, ripe
             ? TierScale(nview) * Spread(spread >> 20, RipeSpread)
@@ -89,7 +89,7 @@ internal sealed class PlantVariation : MonoBehaviour
     private static float Spread(uint bits, float spread) =>
         1f + spread * ((bits & 1023u) / 1023f * 2f - 1f);
 
-    /// <summary>The gathered crop's tier size (doc 21 §3.3.6) — the harvest's quality read from the
+    /// <summary>The gathered crop's tier size — the harvest's quality read from the
     /// plant's state.</summary>
     private static float TierScale(ZNetView nview)
     {

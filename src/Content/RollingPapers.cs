@@ -3,10 +3,9 @@ using Ragnaroll.Cultivation;
 
 namespace Ragnaroll.Content;
 
-/// <summary>Rolling papers (step 2.3 of the jalon-6 plan): inert sheets made at the workbench, ten per
-/// crafting.
+/// <summary>Rolling papers: inert sheets made at the workbench, ten per crafting.
 ///
-/// The item's recipe is set by code (doc 48 §3.1).</summary>
+/// The item's recipe is set by code.</summary>
 internal static class RollingPapers
 {
     internal const string ItemName = "RagnarollRollingPapers";
@@ -30,7 +29,7 @@ internal static class RollingPapers
     internal const int ResinPerCraft = 1;
     internal const int WorkbenchLevel = 1;
 
-    /// <summary>The recipe behind the item (doc 51 §3.1-§3.3.1).</summary>
+    /// <summary>The recipe behind the item.</summary>
     internal static Recipe Recipe { get; set; }
 
     /// <summary>Is <paramref name="item"/> the workshop's product? The name token alone names it.</summary>
