@@ -38,7 +38,7 @@ namespace Ragnaroll
             CommandManager.Instance.AddConsoleCommand(new ClearSaturationCommand());
             _harmony = new Harmony(PluginGuid);
             _harmony.PatchAll();
-            Log.Info("Ragnaroll 1.4.0 chargé.");
+            Log.Info($"{PluginName} {PluginVersion} chargé.");
         }
 
         private void OnVanillaPrefabsAvailable()

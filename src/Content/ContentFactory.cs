@@ -300,21 +300,21 @@ namespace Ragnaroll.Content
         /// </summary>
         private static void CreateRollingPapers()
         {
-            GameObject papers = Clone("RagnarollRollingPapers", "LeatherScraps");
+            GameObject papers = Clone(RollingPapers.ItemName, "LeatherScraps");
             if (papers == null)
             {
                 return;
             }
 
             ItemDrop.ItemData.SharedData shared = papers.GetComponent<ItemDrop>().m_itemData.m_shared;
-            shared.m_name = "$ragnaroll_rollingpapers";
-            shared.m_description = "$ragnaroll_rollingpapers_desc";
-            shared.m_maxStackSize = 50;
-            shared.m_weight = 0.1f;
+            shared.m_name = RollingPapers.NameToken;
+            shared.m_description = RollingPapers.DescriptionToken;
+            shared.m_maxStackSize = RollingPapers.StackSize;
+            shared.m_weight = RollingPapers.Weight;
             shared.m_value = 0;
             shared.m_itemType = ItemDrop.ItemData.ItemType.Material;
 
-            Sprite icon = RagnarollAssets.LoadSprite("icon_rolling_papers");
+            Sprite icon = RagnarollAssets.LoadSprite(RollingPapers.IconName);
             if (icon != null)
             {
                 shared.m_icons = new[] { icon };
@@ -327,14 +327,14 @@ namespace Ragnaroll.Content
             // deconstructed.
             var recipe = new CustomRecipe(new RecipeConfig
             {
-                Item = "RagnarollRollingPapers",
-                Amount = 10,
+                Item = RollingPapers.ItemName,
+                Amount = RollingPapers.PerCraft,
                 CraftingStation = CraftingStations.Workbench,
-                MinStationLevel = 1,
+                MinStationLevel = RollingPapers.WorkbenchLevel,
                 Requirements = new[]
                 {
-                    new RequirementConfig("Wood", 1, 0, recover: true),
-                    new RequirementConfig("Resin", 1, 0, recover: true),
+                    new RequirementConfig("Wood", RollingPapers.WoodPerCraft, 0, recover: true),
+                    new RequirementConfig("Resin", RollingPapers.ResinPerCraft, 0, recover: true),
                 }
             });
 
@@ -356,15 +356,15 @@ namespace Ragnaroll.Content
         /// </summary>
         private static void CreatePipe()
         {
-            GameObject pipe = Clone("RagnarollPipe", "Barley");
+            GameObject pipe = Clone(Pipe.ItemName, "Barley");
             if (pipe == null)
             {
                 return;
             }
 
             ItemDrop.ItemData.SharedData shared = pipe.GetComponent<ItemDrop>().m_itemData.m_shared;
-            shared.m_name = "$ragnaroll_pipe";
-            shared.m_description = "$ragnaroll_pipe_desc";
+            shared.m_name = Pipe.NameToken;
+            shared.m_description = Pipe.DescriptionToken;
             shared.m_itemType = ItemDrop.ItemData.ItemType.Misc;
             // A single, durable, non-consumable item: no stacking, no tiers, no food and no
             // effect.
@@ -392,14 +392,14 @@ namespace Ragnaroll.Content
 
             var recipe = new CustomRecipe(new RecipeConfig
             {
-                Item = "RagnarollPipe",
+                Item = Pipe.ItemName,
                 Amount = 1,
                 CraftingStation = CraftingStations.Workbench,
-                MinStationLevel = 2,
+                MinStationLevel = Pipe.WorkbenchLevel,
                 Requirements = new[]
                 {
-                    new RequirementConfig("FineWood", 5, 0, recover: true),
-                    new RequirementConfig("Bronze", 1, 0, recover: true),
+                    new RequirementConfig("FineWood", Pipe.FineWoodPerCraft, 0, recover: true),
+                    new RequirementConfig("Bronze", Pipe.BronzePerCraft, 0, recover: true),
                 }
             });
 

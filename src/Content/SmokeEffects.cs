@@ -42,8 +42,8 @@ namespace Ragnaroll.Content
         const float MouthOffset = 0.2f; // devant la tête, là où sort la fumée
 
         /// <summary>
-        /// The puff and trail window in UpdateStatusEffect; CreateTrail's 15 s duration and 18.5 s
-        /// timeout must move with it.
+        /// The puff and trail window in UpdateStatusEffect and CreateTrail's duration; CreateTrail's
+        /// 18.5 s timeout must move with it.
         /// </summary>
         internal const float SmokingSeconds = 15f;
         /// <summary>
@@ -309,22 +309,22 @@ namespace Ragnaroll.Content
             var particles = trail.GetComponentInChildren<ParticleSystem>(true);
             var main = particles.main;
             main.loop = false;            // joué une fois : il finit et part
-            main.duration = 15f;
+            main.duration = SmokingSeconds;
             // World space leaves emitted particles behind as the smoker moves, which is what draws
             // the trail.
             main.simulationSpace = ParticleSystemSimulationSpace.World;
-            main.startLifetime = new ParticleSystem.MinMaxCurve(1.5f, 2.5f);
+            main.startLifetime = new ParticleSystem.MinMaxCurve(TrailMinLifetime, TrailMaxLifetime);
             main.startSpeed = new ParticleSystem.MinMaxCurve(0.1f, 0.3f);
-            main.startSize = new ParticleSystem.MinMaxCurve(0.25f, 0.5f);
-            main.startColor = new Color(1f, 1f, 1f, 0.4f);
-            main.maxParticles = 100;
+            main.startSize = new ParticleSystem.MinMaxCurve(TrailMinSize, TrailMaxSize);
+            main.startColor = new Color(1f, 1f, 1f, TrailAlpha);
+            main.maxParticles = TrailMaxParticles;
 
             var emission = particles.emission;
             emission.burstCount = 0;      // pas de jet d'un coup, seulement le flux
             // 3 per second plus 4 per metre, each living at most 2.5 s: at 5 m/s about (3 + 20) ×
             // 2.5 ≈ 58 are alive, under the cap of 100.
-            emission.rateOverTime = 3f;
-            emission.rateOverDistance = 4f;
+            emission.rateOverTime = TrailPerSecond;
+            emission.rateOverDistance = TrailPerMeter;
 
             // La fumée monte doucement.
             var forceOverLifetime = particles.forceOverLifetime;

@@ -22,8 +22,8 @@ namespace Ragnaroll.Gui
         /// The width minus 44 is split into 5 columns. For example, a width of 444 gives a pitch of
         /// 80 and a slot size of 73.
         /// </summary>
-        private static float Pitch => (StrainSheetPanel.Width - 44f) / 5f;
-        private static float SlotSize => Pitch - 7f;
+        private static float Pitch => (StrainSheetPanel.Width - 44f) / Columns;
+        private static float SlotSize => Pitch - SlotGap;
         private const float GridTop = -76f;
         private const float SlotGap = 7f;
         private const float IconInset = 7f;

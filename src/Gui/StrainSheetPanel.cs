@@ -167,7 +167,7 @@ namespace Ragnaroll.Gui
             // With a constant pixel size, this factor makes one design unit match the native
             // frame's scale. The sheet then lines up with and scales like the skills window.
             scaler.scaleFactor = scale;
-            scaler.referencePixelsPerUnit = 50f;
+            scaler.referencePixelsPerUnit = Widgets.ReferencePixelsPerUnit;
 
             _root = GUIManager.Instance.CreateWoodpanel(
                 _canvas.transform,
@@ -589,7 +589,7 @@ namespace Ragnaroll.Gui
                 // The range is 0 to 10. The readout updates live while dragging; storage waits for
                 // release.
                 _slider = SliderFactory.Create(_root.transform, $"RagnarollSlider_{letter}",
-                    0, 10, initial, trackWidth, SliderHeight,
+                    NpkRatio.MinValue, NpkRatio.MaxValue, initial, trackWidth, SliderHeight,
                     v => _value.text = Mathf.RoundToInt(v).ToString());
                 if (_slider == null)
                 {

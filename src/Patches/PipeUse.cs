@@ -62,7 +62,7 @@ namespace Ragnaroll.Patches
                 loaded = heldCount;
             }
             // For example, 7 already loaded with 5 offered loads 3.
-            int added = Mathf.Min(offered, 10 - loaded);
+            int added = Mathf.Min(offered, Pipe.Capacity - loaded);
             if (added <= 0)
             {
                 player.Message(MessageHud.MessageType.Center, string.Format(Translations.Get("$ragnaroll_pipe_full"), Pipe.Describe(strain, tier, loaded)), 0, null, false);
@@ -82,7 +82,7 @@ namespace Ragnaroll.Patches
             gui.m_moveItemEffects.Create(gui.transform.position, Quaternion.identity, null, 1f, -1, default(ZDOID));
             player.Message(MessageHud.MessageType.TopLeft, Translations.Count(added, "$ragnaroll_pipe_loaded_one", "$ragnaroll_pipe_loaded"), 0, icon, false);
             JointRoll.EndDrag(gui, grid, pos);
-            Log.Debug(string.Format("Pipe bourrée de {0} têtes de « {1} », {2} : {3} / {4}.", added, strain.Id, tier, loaded + added, 10));
+            Log.Debug(string.Format("Pipe bourrée de {0} têtes de « {1} », {2} : {3} / {4}.", added, strain.Id, tier, loaded + added, Pipe.Capacity));
             return false;
         }
 
