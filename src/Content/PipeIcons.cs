@@ -274,7 +274,7 @@ namespace Ragnaroll.Content
         {
             Color32[] shrunk = new Color32[size * size];
             // Source pixels per output pixel: a crop of 120 shrunk to 24 gives 5.
-            float ratio = from.width / (float)(size);
+            float ratio = from.width / (float)size;
 
             for (int row = 0; row < size; row++)
             {
@@ -284,9 +284,9 @@ namespace Ragnaroll.Content
                 {
                     float left = from.x + column * ratio;
                     float right = left + ratio;
-                    // The first three sums take the pixel's r, g and b weighted by coverage, blue
-                    // takes the coverage itself, and alpha takes the box area.
-                    float premultiplied = 0f, red = 0f, green = 0f, blue = 0f, alpha = 0f;
+                    // The first three sums take the pixel's r, g and b weighted by coverage, covered
+                    // takes the coverage itself, and area takes the box area.
+                    float red = 0f, green = 0f, blue = 0f, covered = 0f, area = 0f;
                     for (int y = Mathf.FloorToInt(top); y < Mathf.CeilToInt(bottom); y++)
                     {
                         // Source pixels cut by a fractional edge count by the share of their area
@@ -295,21 +295,21 @@ namespace Ragnaroll.Content
                         for (int x = Mathf.FloorToInt(left); x < Mathf.CeilToInt(right); x++)
                         {
                             float weight = height * (Mathf.Min(right, x + 1) - Mathf.Max(left, x));
-                            alpha += weight;
+                            area += weight;
                             // Pixels outside the texture add area but no coverage, so they read as
                             // transparent.
                             if (x < 0 || y < 0 || x >= textureWidth || y >= textureHeight) continue;
                             Color32 pixel = pixels[y * textureWidth + x];
                             float coverage = weight * pixel.a;
-                            premultiplied += pixel.r * coverage;
-                            red += pixel.g * coverage;
-                            green += pixel.b * coverage;
-                            blue += coverage;
+                            red += pixel.r * coverage;
+                            green += pixel.g * coverage;
+                            blue += pixel.b * coverage;
+                            covered += coverage;
                         }
                     }
                     // With no coverage at all the result is transparent black, and there is no
                     // division by zero.
-                    if (blue <= 0f)
+                    if (covered <= 0f)
                     {
                         shrunk[row * size + column] = new Color32(0, 0, 0, 0);
                     }
@@ -318,10 +318,10 @@ namespace Ragnaroll.Content
                         // Colour is the coverage-weighted mean, and alpha is coverage over area: a
                         // box half covered by opaque pixels gives about 128.
                         shrunk[row * size + column] = new Color32(
-                            (byte)Mathf.RoundToInt(premultiplied / blue),
-                            (byte)Mathf.RoundToInt(red / blue),
-                            (byte)Mathf.RoundToInt(green / blue),
-                            (byte)Mathf.RoundToInt(blue / alpha));
+                            (byte)Mathf.RoundToInt(red / covered),
+                            (byte)Mathf.RoundToInt(green / covered),
+                            (byte)Mathf.RoundToInt(blue / covered),
+                            (byte)Mathf.RoundToInt(covered / area));
                     }
                 }
             }

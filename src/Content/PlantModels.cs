@@ -200,10 +200,10 @@ internal static class PlantModels
     {
         GameObject haldor = PrefabManager.Instance.GetPrefab("Haldor");
         if (haldor != null)
-            foreach (Transform hierarchy in haldor.transform)
+            foreach (Transform child in haldor.transform)
             {
-                if (!hierarchy.gameObject.activeSelf || hierarchy.name != "HaldorTheTrader") continue;
-                Transform pipeBase = hierarchy.Find("Pipe");
+                if (!child.gameObject.activeSelf || child.name != "HaldorTheTrader") continue;
+                Transform pipeBase = child.Find("Pipe");
                 SkinnedMeshRenderer renderer = pipeBase == null ? null : pipeBase.GetComponent<SkinnedMeshRenderer>();
                 if (renderer != null && renderer.sharedMesh != null && renderer.sharedMaterial != null) return renderer;
             }
@@ -493,8 +493,8 @@ internal static class PlantModels
         body.name = model.name;
         // Every child takes the slot's layer, so the body is culled and hit like the slot it
         // replaces.
-        foreach (Transform hierarchy in body.GetComponentsInChildren<Transform>(true))
-            hierarchy.gameObject.layer = slot.layer;
+        foreach (Transform child in body.GetComponentsInChildren<Transform>(true))
+            child.gameObject.layer = slot.layer;
 
         MeshRenderer renderer = body.GetComponent<MeshRenderer>();
         renderer.sharedMaterial = material;

@@ -27,21 +27,21 @@ internal sealed class PlantVariation : MonoBehaviour
 
         // One hash is used in separate bits: bits 20–29 set the size, bits 8–19 the turn, and the
         // low bits the variant.
-        uint spread = Hash(transform.position);
+        uint hash = Hash(transform.position);
         bool ripe = GetComponent<Pickable>() != null;
         // A crop's tier shows in its size: ripe only, where the model is what the drop
         // is, never the stem.
         float scale = Mathf.Max(MinScale, ripe
-            ? TierScale(nview) * Spread(spread >> 20, RipeSpread)
-            : Spread(spread >> 20, GrowingSpread));
+            ? TierScale(nview) * Spread(hash >> 20, RipeSpread)
+            : Spread(hash >> 20, GrowingSpread));
         // The model is not round: a crop must not stand on a compass bearing.
-        Quaternion turn = Quaternion.Euler(0f, (spread >> 8 & 0xFFFu) * (360f / 4096f), 0f);
+        Quaternion turn = Quaternion.Euler(0f, (hash >> 8 & 0xFFFu) * (360f / 4096f), 0f);
 
         foreach (MeshFilter filter in GetComponentsInChildren<MeshFilter>(true))
         {
             Mesh[] variants = PlantModels.VariantsOf(filter.sharedMesh);
             if (variants == null) continue; // vanilla model of an unvaried stage: untouched
-            filter.sharedMesh = variants[spread % (uint)variants.Length];
+            filter.sharedMesh = variants[hash % (uint)variants.Length];
             Transform model = filter.transform;
             // This sets the world rotation, so the turn ignores the plant's and the slot's own.
             model.rotation = turn;

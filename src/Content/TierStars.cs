@@ -41,12 +41,12 @@ namespace Ragnaroll.Content
             Tint(outline, outlineTint);
             Tint(fill, fillTint);
 
-            Color32[] stripe = new Color32[OutlineSize * OutlineSize];
+            Color32[] star = new Color32[OutlineSize * OutlineSize];
             // The 12 px fill offset by 1 px ends at pixel 13, inside the 15 px outline.
             int fillAt = 1;
-            Over(stripe, OutlineSize, OutlineSize, outline, OutlineSize, OutlineSize, 0, 0);
-            Over(stripe, OutlineSize, OutlineSize, fill, FillSize, FillSize, fillAt, fillAt);
-            return stripe;
+            Over(star, OutlineSize, OutlineSize, outline, OutlineSize, OutlineSize, 0, 0);
+            Over(star, OutlineSize, OutlineSize, fill, FillSize, FillSize, fillAt, fillAt);
+            return star;
         }
 
         /// <summary>

@@ -100,13 +100,13 @@ namespace Ragnaroll.Cultivation
         static void WriteAll(Player player, Dictionary<string, string> results)
         {
             var builder = new System.Text.StringBuilder();
-            foreach (var kind in results)
+            foreach (var entry in results)
             {
                 if (builder.Length > 0)
                 {
                     builder.Append(';');
                 }
-                builder.Append(kind.Key).Append('=').Append(kind.Value);
+                builder.Append(entry.Key).Append('=').Append(entry.Value);
             }
             player.m_customData[CustomDataKey] = builder.ToString();
         }

@@ -42,15 +42,15 @@ namespace Ragnaroll.Cultivation
             var pollen = StrainRegistry.ById(state.PollenStrainId);
             var hybrid = pollen != null ? StrainRegistry.CrossOf(strain.Id, pollen.Id) : null;
             var lockedHybrid = hybrid != null && !hybrid.IsUnlocked() ? hybrid : null;
-            var seedName = lockedHybrid == null && hybrid != null ? hybrid : strain;
+            var seedStrain = lockedHybrid == null && hybrid != null ? hybrid : strain;
             var tier = Tiers.ForQuality(quality);
 
             return new HarvestOutcome(
                 quality,
                 tier,
                 ScaledToWorld(strain.BudItemName, strain.YieldForQuality(quality)),
-                ScaledToWorld(seedName.SeedItemName, Tiers.SeedsReturned(tier)),
-                seedName,
+                ScaledToWorld(seedStrain.SeedItemName, Tiers.SeedsReturned(tier)),
+                seedStrain,
                 pollen,
                 lockedHybrid);
         }

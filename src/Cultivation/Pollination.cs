@@ -22,14 +22,14 @@ namespace Ragnaroll.Cultivation
         internal static void IndexLayers(GameObject prefab)
         {
             if (prefab == null) return;
-            foreach (Collider hit in prefab.GetComponentsInChildren<Collider>(includeInactive: true))
+            foreach (Collider collider in prefab.GetComponentsInChildren<Collider>(includeInactive: true))
             {
                 // Each layer is added once, and only new layers are logged.
-                int bit = 1 << hit.gameObject.layer;
+                int bit = 1 << collider.gameObject.layer;
                 if ((_mask & bit) == 0)
                 {
                     _mask |= bit;
-                    Log.Debug($"Pollinisation : couche « {LayerMask.LayerToName(hit.gameObject.layer)} », "
+                    Log.Debug($"Pollinisation : couche « {LayerMask.LayerToName(collider.gameObject.layer)} », "
                               + $"depuis « {prefab.name} ».");
                 }
             }

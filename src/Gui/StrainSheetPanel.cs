@@ -247,16 +247,16 @@ namespace Ragnaroll.Gui
 
         private static void BuildViewTabs(Strain strain)
         {
-            var overlay = new Vector2(1f, 1f);
+            var anchor = new Vector2(1f, 1f);
             var x = ViewTabOverlap;
             // Both tabs hang off the top-right corner. A positive x pushes them ViewTabOverlap
             // past the right edge.
             var y = -81f;
             var strainTab = Widgets.Tab(_root.transform,
-                Translations.Get("$ragnaroll_sheet_view_strain"), overlay, new Vector2(x, y),
+                Translations.Get("$ragnaroll_sheet_view_strain"), anchor, new Vector2(x, y),
                 ViewTabWidth, ViewTabHeight, _view == View.Strain, -90f);
             var collectionTab = Widgets.Tab(_root.transform,
-                Translations.Get("$ragnaroll_sheet_collection"), overlay,
+                Translations.Get("$ragnaroll_sheet_collection"), anchor,
                 new Vector2(x, y - ViewTabWidth - 6f),
                 ViewTabWidth, ViewTabHeight, _view == View.Collection, -90f);
             strainTab.onClick.AddListener(() => SwitchView(View.Strain, strain));

@@ -84,12 +84,12 @@ namespace Ragnaroll.Gui
 
                 // Take the original tab's recorded rest colours rather than
                 // whatever the clone's renderers held when it woke.
-                var template2 = template.GetComponent<ButtonTextColor>();
+                var templateColor = template.GetComponent<ButtonTextColor>();
                 var ours = go.GetComponent<ButtonTextColor>();
-                if (template2 != null && ours != null)
+                if (templateColor != null && ours != null)
                 {
-                    RestColor(ours) = RestColor(template2);
-                    RestMeshColor(ours) = RestMeshColor(template2);
+                    RestColor(ours) = RestColor(templateColor);
+                    RestMeshColor(ours) = RestMeshColor(templateColor);
                 }
             }
 

@@ -65,13 +65,12 @@ namespace Ragnaroll.Patches
 
             private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
             {
-                // Here value holds the m_shared field and points holds m_value. If either field or
-                // SalePrice fails to resolve, the method is left as it is.
-                FieldInfo value = AccessTools.Field(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.m_shared));
-                FieldInfo points = AccessTools.Field(typeof(ItemDrop.ItemData.SharedData), nameof(ItemDrop.ItemData.SharedData.m_value));
+                // If either field or SalePrice fails to resolve, the method is left as it is.
+                FieldInfo shared = AccessTools.Field(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.m_shared));
+                FieldInfo value = AccessTools.Field(typeof(ItemDrop.ItemData.SharedData), nameof(ItemDrop.ItemData.SharedData.m_value));
                 MethodInfo salePrice = AccessTools.Method(typeof(TierPatches), nameof(SalePrice));
 
-                if (value == null || points == null || salePrice == null)
+                if (shared == null || value == null || salePrice == null)
                 {
                     Log.Error(Unpatched);
                     return instructions;
@@ -81,8 +80,8 @@ namespace Ragnaroll.Patches
                 // de sa valeur. L'item reste sur la pile pour l'appel.
                 CodeMatcher matcher = new CodeMatcher(instructions)
                     .MatchStartForward(
-                        new CodeMatch(OpCodes.Ldfld, value),
-                        new CodeMatch(OpCodes.Ldfld, points));
+                        new CodeMatch(OpCodes.Ldfld, shared),
+                        new CodeMatch(OpCodes.Ldfld, value));
 
                 // If the pattern is not found, the game's IL is returned unchanged and buds sell
                 // at the base-quality value.
@@ -156,10 +155,10 @@ namespace Ragnaroll.Patches
                 if (shared.m_maxQuality <= 1)
                 {
                     // Un item sans qualité : seule une pipe chargée change d'icône.
-                    Sprite tuyau = PipeIcons.LoadedOf(__instance);
-                    if (tuyau != null)
+                    Sprite pipeIcon = PipeIcons.LoadedOf(__instance);
+                    if (pipeIcon != null)
                     {
-                        __result = tuyau;
+                        __result = pipeIcon;
                     }
 
                     return;
