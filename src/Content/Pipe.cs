@@ -42,7 +42,7 @@ namespace Ragnaroll.Content
         /// </summary>
         internal static bool Is(ItemDrop.ItemData item)
         {
-            return !(item?.m_shared == null) && item.m_shared.m_name == NameToken;
+            return item?.m_shared != null && item.m_shared.m_name == NameToken;
         }
 
         /// <summary>

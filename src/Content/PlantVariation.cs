@@ -78,9 +78,9 @@ internal sealed class PlantVariation : MonoBehaviour
         {
             // The casts need unchecked because these constants exceed int.MaxValue. The
             // multiplications wrap around.
-            int h = (x * unchecked((int)0x9E3779B1)) ^ (z * unchecked((int)0x85EBCA77));
-            h = (h ^ (int)((uint)h >> 16)) * unchecked((int)0x85EBCA6B);
-            h = (h ^ (int)((uint)h >> 13)) * unchecked((int)0xC2B2AE35);
+            int h = (x * (int)0x9E3779B1) ^ (z * (int)0x85EBCA77);
+            h = (h ^ (int)((uint)h >> 16)) * (int)0x85EBCA6B;
+            h = (h ^ (int)((uint)h >> 13)) * (int)0xC2B2AE35;
             return (uint)(h ^ (int)((uint)h >> 16));
         }
     }

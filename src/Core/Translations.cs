@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Jotunn.Managers;
 using Ragnaroll.Content;
 
 namespace Ragnaroll.Core
@@ -15,7 +17,7 @@ namespace Ragnaroll.Core
         internal static void Register()
         {
             // The Jotunn localization object that both tables below are added to.
-            var localization = Jotunn.Managers.LocalizationManager.Instance.GetLocalization();
+            var localization = LocalizationManager.Instance.GetLocalization();
 
             // Both branches below register "English" and "French" only; no other game language
             // receives a table here.
@@ -56,14 +58,14 @@ namespace Ragnaroll.Core
             }
         }
 
-        private static System.Collections.Generic.Dictionary<string, string> English()
+        private static Dictionary<string, string> English()
         {
             // Keys are written without the leading "$" that Key() strips from strain tokens. The
             // collection initializer calls Add, so a duplicate key throws ArgumentException when
             // the table is built. Placeholders are filled by position by the callers. A text may
             // move them but must keep their indices, e.g. ragnaroll_pipe_buds leads with {2}, the
             // count, in both languages.
-            var tokens = new System.Collections.Generic.Dictionary<string, string>
+            var tokens = new Dictionary<string, string>
             {
                 { "ragnaroll_hover_water", "Water" },
                 { "ragnaroll_hover_prune", "Prune" },
@@ -217,11 +219,11 @@ namespace Ragnaroll.Core
             return tokens;
         }
 
-        private static System.Collections.Generic.Dictionary<string, string> French()
+        private static Dictionary<string, string> French()
         {
             // Keep the same keys as English(). When French is forced this table fills both
             // language slots, so a key left out here has no text in either slot.
-            var tokens = new System.Collections.Generic.Dictionary<string, string>
+            var tokens = new Dictionary<string, string>
             {
                 { "ragnaroll_hover_water", "Arroser" },
                 { "ragnaroll_hover_prune", "Tailler" },
@@ -379,7 +381,7 @@ namespace Ragnaroll.Core
         /// Fills every strain's eight tokens from one set of templates per language. Names take the
         /// display name through {0}; descriptions are the same text for every strain.
         /// </summary>
-        private static void AddStrainTokens(System.Collections.Generic.Dictionary<string, string> tokens,
+        private static void AddStrainTokens(Dictionary<string, string> tokens,
             string strainDescription,
             string seedName, string seedDescription,
             string budName, string budDescription,

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Ragnaroll.Content;
 using Ragnaroll.Core;
 using UnityEngine;
@@ -86,7 +87,7 @@ namespace Ragnaroll.Cultivation
             {
                 return results;
             }
-            foreach (var entry in packed.Split(new char[] { ';' }))
+            foreach (var entry in packed.Split(';'))
             {
                 var equals = entry.IndexOf('=');
                 if (equals > 0)
@@ -189,7 +190,7 @@ namespace Ragnaroll.Cultivation
 
             var key = CustomDataKeyPrefix + strainId;
             player.m_customData[key] = ratio.ToString();
-            Ragnaroll.Core.Log.Debug($"Dosage d'engrais de « {strainId} » réglé sur {ratio}.");
+            Log.Debug($"Dosage d'engrais de « {strainId} » réglé sur {ratio}.");
         }
 
         static bool TryRead(Player player, string key, out NpkRatio ratio)
@@ -390,9 +391,7 @@ namespace Ragnaroll.Cultivation
                     builder.Append(';');
                 }
                 builder.Append(strain.Key).Append('=');
-                builder.Append(string.Join(
-                    "|",
-                    System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(strain.Value, Pack))));
+                builder.Append(string.Join("|", strain.Value.Select(Pack)));
             }
             player.m_customData[CustomDataKey] = builder.ToString();
         }

@@ -382,9 +382,9 @@ namespace Ragnaroll.Gui
         private static void AppendDuration(StringBuilder text, Strain strain)
         {
             var minimum = ItemDrop.ItemData.GetDurationString(strain.EffectSeconds(Tier.Poor))
-                .TrimEnd(Array.Empty<char>());
+                .TrimEnd();
             var legendary = ItemDrop.ItemData.GetDurationString(strain.EffectSeconds(Tier.Legendary))
-                .TrimEnd(Array.Empty<char>());
+                .TrimEnd();
             text.Append("$se_ttl: <color=orange>").Append(minimum);
             // For CBD only the Poor duration is shown, followed by a fixed-duration note instead
             // of a range.

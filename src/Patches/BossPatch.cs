@@ -19,7 +19,7 @@ namespace Ragnaroll.Patches
             }
             // Only the owner sets the key, so one death unlocks once rather than once per client.
             // A missing view still passes.
-            if ((bool)___m_nview && !___m_nview.IsOwner())
+            if (___m_nview != null && !___m_nview.IsOwner())
             {
                 return;
             }

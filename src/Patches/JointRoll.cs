@@ -132,7 +132,7 @@ namespace Ragnaroll.Patches
             // A stack used up entirely frees its slot for joints. For example, count 5 with bud
             // stack 5, papers stack 12 and maxStack 20 adds one freed slot, so 20 more joints fit.
             int freedSlots = (count == bud.m_stack ? 1 : 0) + (count == papers.m_stack ? 1 : 0);
-            return Tiers.RoomIn(inventory, jointShared.m_name, quality, (byte)Game.m_worldLevel, maxStack) + freedSlots * maxStack >= count;
+            return Tiers.RoomIn(inventory, jointShared.m_name, quality, Game.m_worldLevel, maxStack) + freedSlots * maxStack >= count;
         }
 
         internal static void EndDrag(InventoryGui gui, InventoryGrid grid, Vector2i pos)

@@ -116,7 +116,7 @@ namespace Ragnaroll.Patches
             int quality = (int)tier;
             // Room is checked before the pipe is cleared, so no heads are lost when the inventory
             // is full.
-            if (Tiers.RoomIn(inventory, budShared.m_name, quality, (byte)Game.m_worldLevel, budShared.m_maxStackSize) < count)
+            if (Tiers.RoomIn(inventory, budShared.m_name, quality, Game.m_worldLevel, budShared.m_maxStackSize) < count)
             {
                 player.Message(MessageHud.MessageType.Center, "$inventory_full", 0, null, false);
                 return true;
