@@ -6,7 +6,7 @@ namespace Ragnaroll.Content
 {
     /// <summary>
     /// <para>Table des variétés : 8 souches pures + 16 hybrides issus du croisement de deux parents.</para>
-    /// <para>Construit depuis <see cref="StrainCatalog.Initialize"/> ; ensuite uniquement en lecture.</para>
+    /// <para>Construit depuis <see cref="Initialize"/> ; ensuite uniquement en lecture.</para>
     /// </summary>
     internal static class StrainRegistry
     {
@@ -48,7 +48,7 @@ namespace Ragnaroll.Content
         /// <summary>Hash des effets de statut remplaçables (tout sauf le CBD).</summary>
         internal static IReadOnlyList<int> ReplaceableEffectHashes { get { return ReplaceableHashList; } }
 
-        /// <summary>Construit (ou reconstruit) la table depuis le catalogue, depuis <see cref="StrainCatalog.Initialize"/>.</summary>
+        /// <summary>Construit (ou reconstruit) la table depuis le catalogue.</summary>
         internal static void Initialize()
         {
             // Reconstruction complète : pas d'entrées obsolètes dans un objet si le rechargement est à chaud.

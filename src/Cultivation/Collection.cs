@@ -203,7 +203,7 @@ namespace Ragnaroll.Cultivation
     /// <summary>
     /// The grower's memory of his own garden, in the player's custom data. For every strain he
     /// has pressed it keeps each trial: the dose, the score (0..1, see
-    /// <see cref="CultivationState.QualityScore"/>) and the item count it turned out.
+    /// <see cref="HarvestOutcome.FertilizerScore"/>) and the item count it turned out.
     /// </summary>
     internal static class GrowerJournal
     {
